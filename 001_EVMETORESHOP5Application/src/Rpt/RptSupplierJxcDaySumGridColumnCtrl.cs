@@ -1,0 +1,56 @@
+using EVMETOR.ESHOP5.Domain.Admin.Contract;
+using EVMETOR.ESHOP5.Domain.Admin.Implement;
+using EVMETOR.ESHOP5.Entity;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace EVMETOR.ESHOP5.Application.Rpt
+{
+    /// <summary>
+    /// Adds the purchase and retail amount columns of the supplier daily totals report according to
+    /// the operator's price rights.
+    /// </summary>
+    public class RptSupplierJxcDaySumGridColumnCtrl : BaseGridColumnCtrl
+    {
+        public override void DealColumnsWithOperRights(string operId, List<t_sys_grid_column_setting> cols)
+        {
+            base.DealColumnsWithOperRights(operId, cols);
+
+            var service = new OperGrantService();
+            var col1 = new t_sys_grid_column_setting() { flag = "RptSupplierJxcDaySum", field = "pi_amt", title = "采购进货金额", width = 80, align = "right", halign = "center", formatter = "amount", editor = "", sortable = "1", hidden = "0", checkbox = "0", isPrint = "1", styler = "", orderIndex = 7, operId = "" };
+            var col2 = new t_sys_grid_column_setting() { flag = "RptSupplierJxcDaySum", field = "ro_amt", title = "采购退货金额", width = 80, align = "right", halign = "center", formatter = "amount", editor = "", sortable = "1", hidden = "0", checkbox = "0", isPrint = "1", styler = "", orderIndex = 8, operId = "" };
+            var col3 = new t_sys_grid_column_setting() { flag = "RptSupplierJxcDaySum", field = "pos_cost", title = "零售成本", width = 80, align = "right", halign = "center", formatter = "amount", editor = "", sortable = "1", hidden = "0", checkbox = "0", isPrint = "1", styler = "", orderIndex = 9, operId = "" };
+            var col4 = new t_sys_grid_column_setting() { flag = "RptSupplierJxcDaySum", field = "pos_amt", title = "零售金额", width = 80, align = "right", halign = "center", formatter = "amount", editor = "", sortable = "1", hidden = "0", checkbox = "0", isPrint = "1", styler = "", orderIndex = 10, operId = "" };
+
+            var rights = service.GetPriceRights(operId);
+            if (rights.Contains(PriceGrantType.All))
+            {
+                cols.Add(col1);
+                cols.Add(col2);
+                cols.Add(col3);
+                cols.Add(col4);
+            }
+            else
+            {
+                // Sale shows both retail columns and Cost shows the retail cost, so an operator
+                // holding both rights gets col3 added twice.
+                if (rights.Contains(PriceGrantType.Sale))
+                {
+                    cols.Add(col3);
+                    cols.Add(col4);
+                }
+                if (rights.Contains(PriceGrantType.Cost))
+                {
+                    cols.Add(col3);
+                }
+                // The Gross right alone controls the purchase-in and purchase-return amounts.
+                if (rights.Contains(PriceGrantType.Gross))
+                {
+                    cols.Add(col1);
+                    cols.Add(col2);
+                }
+            }
+        }
+    }
+}

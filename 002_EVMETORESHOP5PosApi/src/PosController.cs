@@ -1,0 +1,37 @@
+using JalviNo.eShop.FrameWorkLib;
+
+using System.Web.Http;
+using JalviNo.eShop.PosModel;
+using EVMETOR.ISHOP4.BLL;
+using EVMETOR.ISHOP4.WEBSERVICE;
+using JalviNo.eShop.PosModel.common;
+using JalviNo.eShop.WebApi;
+using System.Configuration;
+
+namespace EVMETOR.ESHOP5.PosApi
+{
+    /// <summary>
+    /// POS升级接口
+    /// </summary>
+    public class POSController : POSControllerBase
+    {
+        [HttpGet, HttpPost]
+        public bool TestConnection()
+        {
+            return true;
+        }
+        [Trace(TraceLevel = TraceLevel.Sys)]
+        [HttpPost]
+        public string GetDBSystemValue(string systemId,string strSystemValue)
+        {
+            return bll.GetSystemValue(systemId, strSystemValue);
+        }
+
+        [HttpPost]
+        public string GetConnection()
+        {
+            return ConfigurationManager.ConnectionStrings["issESHOP5"].ConnectionString;
+        }
+
+    }
+}
