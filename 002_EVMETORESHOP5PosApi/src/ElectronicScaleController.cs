@@ -1,11 +1,9 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Adm;
-using EVMETOR.ESHOP5.Application.Pos;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.PublicComponent;
 using EVMETOR.ESHOP5.WebApi;
 using EVMETOR.ESHOP5.WebApi.Adm;
 using JalviNo.eShop.FrameWorkLib.Components;

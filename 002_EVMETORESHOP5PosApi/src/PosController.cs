@@ -5,7 +5,6 @@ using JalviNo.eShop.PosModel;
 using EVMETOR.ISHOP4.BLL;
 using EVMETOR.ISHOP4.WEBSERVICE;
 using JalviNo.eShop.PosModel.common;
-using JalviNo.eShop.WebApi;
 using System.Configuration;
 
 namespace EVMETOR.ESHOP5.PosApi

@@ -4,10 +4,8 @@ using System.Data.SqlClient;
 using System.Web.Http;
 using JalviNo.eShop.PosModel;
 using JalviNo.eShop.PosModel.common;
-using JalviNo.eShop.WebApi;
 using EVMETOR.ISHOP4.BLL;
 using EVMETOR.ISHOP4.WEBSERVICE;
-using EVMETOR.ISHOP4.WEBSERVICE.Common;
 using EVMETOR.ISHOP4.WEBSERVICE.Model;
 using EVMETOR.ISHOP4.WEBSERVICE.Model.Vip;
 

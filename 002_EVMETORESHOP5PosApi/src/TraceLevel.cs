@@ -1,10 +1,8 @@
 using System.Web;
 using JalviNo.eShop.FrameWorkLib;
-using JalviNo.eShop.WebApi.Common;
 
 using System.Web.Http.Controllers;
 using System.Net.Http;
-using JalviNo.eShop.WebApi.TraceLog;
 using JalviNo.eShop.PosModel;
 
 namespace EVMETOR.ESHOP5.PosApi

@@ -2,17 +2,7 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Domain.Core.Context;
-using EVMETOR.ESHOP5.Domain.Core.Enum;
-using EVMETOR.ESHOP5.Domain.Stat.Contract;
-using EVMETOR.ESHOP5.Domain.Stat.Implement;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Entity.RawSql.Pur;
-using EVMETOR.ESHOP5.Entity.RawSql.Pur.ParameterModel;
-using EVMETOR.ESHOP5.Entity.RawSql.Pur.Purchased;
-using EVMETOR.ESHOP5.Entity.RawSql.Sale;
-using EVMETOR.ESHOP5.Infrastructure.Context;
-using EVMETOR.ESHOP5.Infrastructure.RawSql.Implement.Pur;
 using System.Data.SqlClient;
 
 namespace EVMETOR.ESHOP5.Application.Pur

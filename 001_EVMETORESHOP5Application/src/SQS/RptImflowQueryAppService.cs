@@ -2,7 +2,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.Common;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Domain.Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.Common;
 using EVMETOR.ESHOP5.Application.Core;
 using Newtonsoft.Json.Linq;

@@ -6,9 +6,7 @@ using System.Text;
 using System.Web;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Core.Generator;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {

@@ -5,7 +5,6 @@ using System.Text;
 using System.Web;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Common;
 using System.Data.SqlClient;
 

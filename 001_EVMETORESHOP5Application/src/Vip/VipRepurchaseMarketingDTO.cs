@@ -1,5 +1,4 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Services.DTO;
 using System;
 using System.Collections.Generic;
 using EVMETOR.ESHOP5.Entity;

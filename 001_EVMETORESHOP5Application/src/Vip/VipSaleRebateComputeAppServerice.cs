@@ -1,7 +1,5 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Services.DTO;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Entity.Enum;
 using System;
 using System.Collections.Generic;
 using System.Data;

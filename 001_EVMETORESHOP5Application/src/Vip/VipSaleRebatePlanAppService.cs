@@ -21,7 +21,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// range and exclude rows, checks dates, sets approve and stop states and exports plan lists to
     /// Excel.
     /// </summary>
-    public class VipSaleRebatePlanAppService : BaseInfoAppService<VipSaleRebatePlanDTO, VipSaleRebatePlanDetailDTO, t_vip_rebate_plan_master>
+    public partial class VipSaleRebatePlanAppService : BaseInfoAppService<VipSaleRebatePlanDTO, VipSaleRebatePlanDetailDTO, t_vip_rebate_plan_master>
     {
         protected ISheetNoService _sheetNoSrv;
 

@@ -6,8 +6,6 @@ using JalviNo.eShop.PosModel;
 using EVMETOR.ISHOP4.BLL;
 using EVMETOR.ISHOP4.WEBSERVICE;
 using JalviNo.eShop.PosModel.common;
-using JalviNo.eShop.WebApi;
-using EVMETOR.ISHOP4.WEBSERVICE.Common;
 using EVMETOR.ISHOP4.WEBSERVICE.Model;
 using EVMETOR.ISHOP4.WEBSERVICE.Model.Vip;
 
