@@ -1,0 +1,38 @@
+#!/usr/bin/env bash
+# Starts what the database jobs need: Debian's PostgreSQL cluster and the SQL Server stand-in
+# (stubs/SqlServer) on 127.0.0.1,14330, with each db/CATALOG.sql loaded afresh into CATALOG.
+# Stop them with scripts/db-stop.sh.
+set -euo pipefail
+cd "$(dirname "$0")/.."
+port=${SQLSERVER_PORT:-14330}
+mkdir -p .run
+if pg_lsclusters -h | grep -q "^15 *main .*down"; then
+    pg_ctlcluster 15 main start
+    touch .run/pg-started
+fi
+if ! su postgres -c "psql -tAc \"select 1 from pg_roles where rolname='root'\"" | grep -q 1; then
+    su postgres -c "createuser -s root"
+fi
+dotnet build stubs/SqlServer/SqlServer.csproj -o .run/sqlserver -v q -nologo >/dev/null
+args=(--port "$port")
+for f in db/*.sql; do
+    [ -e "$f" ] || continue
+    catalog=$(basename "$f" .sql)
+    dropdb --if-exists --force "${catalog,,}"
+    args+=(--init "$catalog=$f")
+done
+nohup dotnet .run/sqlserver/SqlServerStandIn.dll "${args[@]}" > .run/sqlserver.log 2>&1 &
+echo $! > .run/sqlserver.pid
+for _ in $(seq 1 120); do
+    if (exec 3<>/dev/tcp/127.0.0.1/"$port") 2>/dev/null; then
+        echo "SQL Server stand-in on 127.0.0.1,$port"
+        exit 0
+    fi
+    if ! kill -0 "$(cat .run/sqlserver.pid)" 2>/dev/null; then
+        cat .run/sqlserver.log >&2
+        exit 1
+    fi
+    sleep 0.5
+done
+echo "the SQL Server stand-in did not start" >&2
+exit 1

@@ -1,0 +1,11 @@
+#!/usr/bin/env bash
+# Stops the SQL Server stand-in that scripts/db-start.sh started, and PostgreSQL if it started it.
+cd "$(dirname "$0")/.."
+if [ -f .run/sqlserver.pid ]; then
+    kill "$(cat .run/sqlserver.pid)" 2>/dev/null || true
+    rm -f .run/sqlserver.pid
+fi
+if [ -f .run/pg-started ]; then
+    pg_ctlcluster 15 main stop || true
+    rm -f .run/pg-started
+fi
