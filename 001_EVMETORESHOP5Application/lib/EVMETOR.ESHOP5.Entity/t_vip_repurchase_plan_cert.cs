@@ -1,0 +1,19 @@
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    /// <summary>
+    /// Coupon given by a repeat-purchase plan.
+    /// </summary>
+    public class t_vip_repurchase_plan_cert
+    {
+        [Key, Column(Order = 0)]
+        public string plan_no { get; set; }
+
+        [Key, Column(Order = 1)]
+        public string cert_code { get; set; }
+
+        public decimal? send_num { get; set; }
+    }
+}
