@@ -96,7 +96,8 @@ CREATE TABLE t_bd_item_info (
     price numeric(16,4) NULL,
     sale_price numeric(16,4) NULL,
     vip_price numeric(16,4) NULL,
-    item_picture varchar(200) NULL
+    item_picture varchar(200) NULL,
+    build_date varchar(10) NULL
 )
 GO
 
@@ -321,7 +322,16 @@ GO
 
 -- Member marketing groups.
 CREATE TABLE t_vip_marketing_group_master (
-    flow_id int IDENTITY(1,1) NOT NULL PRIMARY KEY
+    flow_id int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    vip_count int NULL
+)
+GO
+
+-- The members a marketing group's conditions select, as the scheduled job last fetched them.
+CREATE TABLE t_vip_marketing_group_vip (
+    group_no int NOT NULL,
+    card_id varchar(20) NOT NULL,
+    PRIMARY KEY (group_no, card_id)
 )
 GO
 

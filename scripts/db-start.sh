@@ -13,6 +13,14 @@ fi
 if ! su postgres -c "psql -tAc \"select 1 from pg_roles where rolname='root'\"" | grep -q 1; then
     su postgres -c "createuser -s root"
 fi
+if [ -f .run/sqlserver.pid ]; then
+    kill "$(cat .run/sqlserver.pid)" 2>/dev/null || true
+    sleep 1
+fi
+if (exec 3<>/dev/tcp/127.0.0.1/"$port") 2>/dev/null; then
+    echo "port $port is taken: stop what listens there first" >&2
+    exit 1
+fi
 dotnet build stubs/SqlServer/SqlServer.csproj -o .run/sqlserver -v q -nologo >/dev/null
 args=(--port "$port")
 for f in db/*.sql; do

@@ -13,6 +13,40 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// </summary>
     public class RptNewItemSaleWhSummaryAppService : BaseGroupReportAppService<RptNewItemSaleWhSummaryDTO>
     {
+        /// <summary>
+        /// Sales of new items per warehouse (the branch's 4-character unit), branch and item: items
+        /// built within @create_day days before @endDate, sold between @beginDate and @endDate.
+        /// </summary>
+        protected override string GetDetailSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string where = "";
+            where += HasValue(conditions, "branch_no") ? " AND s.branch_no LIKE @branch_no" : "";
+            where += HasValue(conditions, "item_brand") ? " AND i.item_brand LIKE @item_brand" : "";
+            where += HasValue(conditions, "item_clsno") ? " AND i.item_clsno LIKE @item_clsno" : "";
+            where += HasValue(conditions, "sup_no") ? " AND i.main_supcust LIKE @sup_no" : "";
+            where += HasValue(conditions, "branch_area") ? " AND w.branch_clsno = @branch_area" : "";
+            return @"SELECT x.*, x.so_amt - x.avg_cost_amt AS avg_profit_amt,
+CASE WHEN x.so_qty = 0 THEN 0.0 ELSE x.so_amt / x.so_qty END AS avg_sale_price,
+CASE WHEN x.so_amt = 0 THEN 0.0 ELSE (x.so_amt - x.avg_cost_amt) / x.so_amt END AS avg_rate
+FROM (SELECT LEFT(s.branch_no, 4) AS wh_no, w.branch_name AS wh_name, s.branch_no, i.item_no, i.item_name, i.build_date,
+MAX(ISNULL(k.stock_qty, 0)) AS stock_qty, MAX(i.sale_price) AS sale_price,
+SUM(ISNULL(s.pos_qty, 0) - ISNULL(s.pos_ret_qty, 0)) AS so_qty,
+SUM(ISNULL(s.pos_amt, 0) - ISNULL(s.pos_ret_amt, 0)) AS so_amt,
+SUM((ISNULL(s.pos_qty, 0) - ISNULL(s.pos_ret_qty, 0)) * ISNULL(s.cost_price, 0)) AS avg_cost_amt
+FROM t_da_jxc_daysum s WITH(NOLOCK)
+JOIN t_bd_item_info i WITH(NOLOCK) ON i.item_no = s.item_no
+LEFT JOIN t_bd_branch_info w WITH(NOLOCK) ON w.branch_no = LEFT(s.branch_no, 4)
+LEFT JOIN t_im_branch_stock k WITH(NOLOCK) ON k.branch_no = s.branch_no AND k.item_no = s.item_no
+WHERE s.oper_date BETWEEN CONVERT(char(10), @beginDate, 120) AND CONVERT(char(10), @endDate, 120)
+AND i.build_date >= CONVERT(char(10), DATEADD(day, -@create_day, @endDate), 120)" + where + @"
+GROUP BY LEFT(s.branch_no, 4), w.branch_name, s.branch_no, i.item_no, i.item_name, i.build_date) x";
+        }
+
+        private static bool HasValue(Dictionary<string, JToken> conditions, string key)
+        {
+            return conditions.ContainsKey(key) && !String.IsNullOrEmpty(conditions[key].ToObject<String>().Trim());
+        }
+
         protected override string GetSumSqlString()
         {
             // avg_rate is recomputed from the summed amounts, and returns 0.0 when total sales are
