@@ -5,4 +5,4 @@ set -euo pipefail
 cd "$(dirname "$0")/.."
 trap 'bash scripts/db-stop.sh' EXIT
 bash scripts/db-start.sh
-dotnet test EVMETOR.ESHOP5.sln
+dotnet test EVMETOR.ESHOP5.sln "$@"
