@@ -29,8 +29,9 @@ namespace EVMETOR.ESHOP5.Application.Core
         /// <summary>
         /// The 4-character branch units the login may see: the units of its area for an area
         /// login, every unit for the head office, else the login's own unit. An operator who
-        /// belongs to another unit than the head office sees only that unit; an empty operId
-        /// leaves the operator out, and an unknown operator sees nothing.
+        /// belongs to another unit than the head office sees only that unit, and an unknown
+        /// operator sees nothing. An empty operId (the stock reports with Look_Other_Stock on)
+        /// leaves out the operator and the login's own unit, so a branch login sees every unit.
         /// </summary>
         protected List<string> GetGrantBranchList(string operId, string currentBranchNo, bool isAreaLogin, string currentAreaNo)
         {
@@ -40,7 +41,7 @@ namespace EVMETOR.ESHOP5.Application.Core
                 string area = (currentAreaNo ?? string.Empty).Trim();
                 units = units.Where(b => b.branch_clsno.StartsWith(area));
             }
-            else if ((currentBranchNo ?? string.Empty).Trim() != "0000")
+            else if (!string.IsNullOrEmpty(operId) && (currentBranchNo ?? string.Empty).Trim() != "0000")
             {
                 string unit = Unit(currentBranchNo);
                 units = units.Where(b => b.branch_no.Substring(0, 4) == unit);
