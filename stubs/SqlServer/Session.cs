@@ -453,7 +453,7 @@ UPDATE pg_cast SET castcontext = 'a' WHERE castsource = 'integer'::regtype AND c
 CREATE OR REPLACE FUNCTION public.ss_len(text) RETURNS int LANGUAGE sql IMMUTABLE AS 'SELECT length(rtrim($1))';
 CREATE OR REPLACE FUNCTION public.ss_len(numeric) RETURNS int LANGUAGE sql IMMUTABLE AS 'SELECT length($1::text)';
 CREATE OR REPLACE FUNCTION public.ss_charindex(text, text, int) RETURNS int LANGUAGE sql IMMUTABLE AS
-  'SELECT CASE WHEN strpos(substr($2, greatest($3, 1)), $1) = 0 THEN 0 ELSE strpos(substr($2, greatest($3, 1)), $1) + greatest($3, 1) - 1 END';
+  'SELECT CASE WHEN strpos(lower(substr($2, greatest($3, 1))), lower($1)) = 0 THEN 0 ELSE strpos(lower(substr($2, greatest($3, 1))), lower($1)) + greatest($3, 1) - 1 END';
 CREATE OR REPLACE FUNCTION public.ss_fmt(timestamp, int) RETURNS text LANGUAGE sql IMMUTABLE AS $$
   SELECT to_char($1, CASE $2 WHEN 23 THEN 'YYYY-MM-DD' WHEN 112 THEN 'YYYYMMDD' WHEN 121 THEN 'YYYY-MM-DD HH24:MI:SS.MS'
     WHEN 21 THEN 'YYYY-MM-DD HH24:MI:SS.MS' WHEN 102 THEN 'YYYY.MM.DD' WHEN 111 THEN 'YYYY/MM/DD' WHEN 108 THEN 'HH24:MI:SS'

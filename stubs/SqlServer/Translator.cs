@@ -402,7 +402,8 @@ namespace SqlServerStandIn
                         "ISNULL" => "COALESCE(" + A(0) + ", " + A(1) + ")",
                         "LEN" => "ss_len(" + A(0) + ")",
                         "DATALENGTH" => "octet_length(" + A(0) + ")",
-                        "CHARINDEX" => a.Count == 2 ? "strpos(" + A(1) + ", " + A(0) + ")" : "ss_charindex(" + All() + ")",
+                        // Case-insensitive, as LIKE (ILIKE): SQL Server's default collation.
+                        "CHARINDEX" => a.Count == 2 ? "strpos(lower(" + A(1) + "), lower(" + A(0) + "))" : "ss_charindex(" + All() + ")",
                         "IIF" => "(CASE WHEN " + A(0) + " THEN " + A(1) + " ELSE " + A(2) + " END)",
                         "GETDATE" or "SYSDATETIME" or "CURRENT_TIMESTAMP" => Now,
                         "GETUTCDATE" or "SYSUTCDATETIME" => "CAST(statement_timestamp() AT TIME ZONE 'UTC' AS timestamp(3))",

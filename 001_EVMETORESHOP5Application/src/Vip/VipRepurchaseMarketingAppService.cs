@@ -22,7 +22,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// Application service for repeat-purchase reward plans; approve_flag moves from "0" (new) to
     /// "1" (approved) to "2" (stopped), and each step below checks the state it starts from.
     /// </summary>
-    public class VipRepurchaseMarketingAppService : BaseInfoAppService<VipRepurchaseMarketingDTO, VipRepurchaseMarketingDetailDTO, t_vip_repurchase_plan_master>
+    public partial class VipRepurchaseMarketingAppService : BaseInfoAppService<VipRepurchaseMarketingDTO, VipRepurchaseMarketingDetailDTO, t_vip_repurchase_plan_master>
     {
         protected ISysSettingService _sysSetSrv;
         private IOperGrantService _operGrant;
