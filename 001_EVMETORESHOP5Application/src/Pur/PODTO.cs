@@ -9,6 +9,13 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// </summary>
     public class POMasterDTO : BaseBusinessMasterDTO
     {
+        public string sheet_no { get; set; }
+
+        public string branch_name { get; set; }
+
+        public string sup_name { get; set; }
+
+        public DateTime? oper_date { get; set; }
     }
 
     /// <summary>
