@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Starts what the database jobs need: Debian's PostgreSQL cluster and the SQL Server stand-in
-# (stubs/SqlServer) on 127.0.0.1,14330, with each db/CATALOG.sql loaded afresh into CATALOG.
+# (stubs/SqlServer) on 127.0.0.1,14330, with each db/CATALOG.sql loaded afresh into CATALOG; and the
+# licence server stand-in (stubs/LicenseServer, always refuses) on 127.0.0.1:8090 for the PosApi.
 # Stop them with scripts/db-stop.sh.
 set -euo pipefail
 cd "$(dirname "$0")/.."
@@ -21,6 +22,19 @@ if (exec 3<>/dev/tcp/127.0.0.1/"$port") 2>/dev/null; then
     echo "port $port is taken: stop what listens there first" >&2
     exit 1
 fi
+lport=${LICENSE_PORT:-8090}
+if [ -f .run/license.pid ]; then
+    kill "$(cat .run/license.pid)" 2>/dev/null || true
+    rm -f .run/license.pid
+    sleep 1
+fi
+if (exec 3<>/dev/tcp/127.0.0.1/"$lport") 2>/dev/null; then
+    echo "port $lport is taken: stop what listens there first" >&2
+    exit 1
+fi
+dotnet build stubs/LicenseServer/LicenseServer.csproj -o .run/license -v q -nologo >/dev/null
+nohup dotnet .run/license/LicenseServerStandIn.dll --port "$lport" > .run/license.log 2>&1 &
+echo $! > .run/license.pid
 dotnet build stubs/SqlServer/SqlServer.csproj -o .run/sqlserver -v q -nologo >/dev/null
 args=(--port "$port")
 for f in db/*.sql; do
