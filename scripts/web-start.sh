@@ -11,6 +11,9 @@ run=$PWD/.run/$name
 app=$PWD/$part
 bash scripts/web-stop.sh "$part"
 mkdir -p "$run"
+# The export folder exists as on a deployed site: the services set an IIS group's rights on it only
+# when they create it, and that group does not exist under Mono.
+mkdir -p "$app/ExportFiles"
 dotnet build "$part" -v q -nologo >/dev/null
 cat > "$run/nginx.conf" <<CONF
 daemon off;
