@@ -1,9 +1,13 @@
+using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text;
+using System.Web;
 
 namespace EVMETOR.ESHOP5.Application.Core
 {
@@ -90,6 +94,32 @@ namespace EVMETOR.ESHOP5.Application.Core
         protected string GetExactOrPartParam(string value, bool isPart)
         {
             return isPart ? value + "%" : value;
+        }
+
+        /// <summary>
+        /// Writes the rows to a new file {name}_{time} under ~/ExportFiles (.xlsx from 65535 rows,
+        /// else .xls) and returns its path relative to the site root. Needs a live HttpContext.
+        /// </summary>
+        protected static string WriteExportFile(List<object> rows, List<ExcelColumn> columns, Dictionary<string, ExcelColumnFormatter> formatters, Dictionary<string, string> styles, string name)
+        {
+            bool is2007 = rows.Count >= 65535;
+            string fileName = string.Format("{0}_{1}.{2}", name, DateTime.Now.ToString("yyyy-MM-dd_HHmmss"), is2007 ? "xlsx" : "xls");
+            string serverExportPath = HttpContext.Current.Server.MapPath("~/ExportFiles");
+            Directory.CreateDirectory(serverExportPath);
+            string path = Path.GetFullPath(Path.Combine(serverExportPath, fileName));
+            if (!path.StartsWith(Path.GetFullPath(serverExportPath).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+            {
+                throw new ArgumentException("导出文件名无效！");
+            }
+            if (is2007)
+            {
+                ExcelHelper.GenerateExcelXLSX<object>(rows, columns, formatters, styles, path, false);
+            }
+            else
+            {
+                ExcelHelper.GenerateExcel<object>(rows, columns, formatters, styles, path, false);
+            }
+            return "ExportFiles/" + fileName;
         }
 
         private static string Unit(string branchNo)

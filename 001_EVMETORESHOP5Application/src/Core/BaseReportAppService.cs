@@ -5,9 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
-using System.IO;
 using System.Linq;
-using System.Web;
 
 namespace EVMETOR.ESHOP5.Application.Core
 {
@@ -164,32 +162,13 @@ namespace EVMETOR.ESHOP5.Application.Core
         }
 
         /// <summary>
-        /// Writes the rows to a new file under ~/ExportFiles (.xlsx from 65535 rows, else .xls)
-        /// and returns its path relative to the site root. Needs a live HttpContext.
+        /// Writes the rows, columns in orderIndex order, to a new export file named after the
+        /// reportName condition and returns its path relative to the site root.
         /// </summary>
         protected string CreateExcel(IEnumerable<object> rows, List<ExcelColumn> columns, Dictionary<string, ExcelColumnFormatter> formatters, Dictionary<string, string> styles, Dictionary<string, JToken> conditions)
         {
-            List<object> list = rows.ToList();
-            bool is2007 = list.Count >= 65535;
             string reportName = conditions.ContainsKey("reportName") ? conditions["reportName"].ToObject<string>() : "report";
-            string fileName = string.Format("{0}_{1}.{2}", reportName, DateTime.Now.ToString("yyyy-MM-dd_HHmmss"), is2007 ? "xlsx" : "xls");
-            string serverExportPath = HttpContext.Current.Server.MapPath("~/ExportFiles");
-            Directory.CreateDirectory(serverExportPath);
-            string path = Path.GetFullPath(Path.Combine(serverExportPath, fileName));
-            if (!path.StartsWith(Path.GetFullPath(serverExportPath).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
-            {
-                throw new ArgumentException("导出文件名无效！");
-            }
-            List<ExcelColumn> sorted = columns.OrderBy(e => e.orderIndex).ToList();
-            if (is2007)
-            {
-                ExcelHelper.GenerateExcelXLSX<object>(list, sorted, formatters, styles, path, false);
-            }
-            else
-            {
-                ExcelHelper.GenerateExcel<object>(list, sorted, formatters, styles, path, false);
-            }
-            return "ExportFiles/" + fileName;
+            return WriteExportFile(rows.ToList(), columns.OrderBy(e => e.orderIndex).ToList(), formatters, styles, reportName);
         }
     }
 }

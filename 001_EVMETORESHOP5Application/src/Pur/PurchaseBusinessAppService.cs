@@ -6,10 +6,8 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
-using System.Web;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
@@ -78,28 +76,11 @@ namespace EVMETOR.ESHOP5.Application.Pur
         /// </summary>
         public override string CreateExcel(DataTable dt, Dictionary<string, JToken> sheetInfo)
         {
-            bool is2007 = dt.Rows.Count >= 65535;
             string name = sheetInfo.ContainsKey("queryGridName") ? sheetInfo["queryGridName"].ToObject<string>() : "export";
-            string fileName = string.Format("{0}_{1}.{2}", name, DateTime.Now.ToString("yyyy-MM-dd_HHmmss"), is2007 ? "xlsx" : "xls");
-            string serverExportPath = HttpContext.Current.Server.MapPath("~/ExportFiles");
-            Directory.CreateDirectory(serverExportPath);
-            string path = Path.GetFullPath(Path.Combine(serverExportPath, fileName));
-            if (!path.StartsWith(Path.GetFullPath(serverExportPath).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
-            {
-                throw new ArgumentException("导出文件名无效！");
-            }
             List<ExcelColumn> columns = dt.Columns.Cast<DataColumn>()
                 .Select(c => new ExcelColumn { field = c.ColumnName, title = c.Caption, orderIndex = c.Ordinal }).ToList();
             List<object> rows = dt.Rows.Cast<DataRow>().Select(r => (object)r.ToDynamicObject()).ToList();
-            if (is2007)
-            {
-                ExcelHelper.GenerateExcelXLSX(rows, columns, null, null, path, false);
-            }
-            else
-            {
-                ExcelHelper.GenerateExcel(rows, columns, null, null, path, false);
-            }
-            return "ExportFiles/" + fileName;
+            return WriteExportFile(rows, columns, null, null, name);
         }
     }
 }
