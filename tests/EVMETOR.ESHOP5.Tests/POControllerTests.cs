@@ -24,7 +24,7 @@ namespace EVMETOR.ESHOP5.Tests
 
         static POControllerTests()
         {
-            Db.Exec(@"INSERT INTO t_bd_branch_info (branch_no, branch_name, trade_type) VALUES ('P701', N'甲店', '0'), ('P702', N'乙店', '0'), ('P703', N'丙店', '0'), ('P70301', N'丙店一部', '5');
+            Db.Exec(@"INSERT INTO t_bd_branch_info (branch_no, branch_name, trade_type) VALUES ('P701', N'甲店', '0'), ('P702', N'乙店', '0'), ('P703', N'丙店', '0'), ('P70301', N'丙店一部', '5'), ('P70302', N'丙店二部', '5');
 INSERT INTO t_bd_supcust_info (supcust_no, supcust_flag, sup_name) VALUES ('P7S1', 'S', N'供应商一'), ('P7S2', 'S', N'供应商二');
 INSERT INTO t_bd_item_info (item_no, item_subno, item_name, price, sale_price) VALUES ('P7I1', 'P7X1', N'苹果', 10, 15), ('P7I2', 'P7X2', N'香蕉', 2.5, 4);
 INSERT INTO t_pc_branch_price (branch_no, item_no, price) VALUES ('P701', 'P7I2', 2.2);
@@ -116,7 +116,7 @@ INSERT INTO t_sys_audit_base_set (sheet_id, is_open) VALUES ('PO', '1')");
         public void VerifyItemLimit_checks_the_stock_limit_by_the_settings_of_the_branch_kind(string branchNo, string limit, string onlyPrompt, string purLimit, int realQty, int sendQty, string messageEnd)
         {
             // A 4-character branch follows DySheet_in_limit/Dy_only_prompt and the limits of its
-            // departments (trade type 5); a longer one Purchase_in_limit/Pur_only_prompt.
+            // departments (trade type 5: P703 has two); a longer one Purchase_in_limit/Pur_only_prompt.
             SetLimitSettings(limit, onlyPrompt, purLimit, "0");
             var ret = Post("VerifyItemLimit", "{branchNo:'" + branchNo + "',details:[{item_no:'P7I1',real_qty:" + realQty + ",send_qty:" + sendQty + "}]}");
             Assert.Equal(messageEnd == null, (bool)ret["success"]);

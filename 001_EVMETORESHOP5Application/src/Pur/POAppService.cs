@@ -168,11 +168,13 @@ namespace EVMETOR.ESHOP5.Application.Pur
         {
             bool v = false;
             message = string.Empty;
+            // mstBranchNo may be a list of branches joined with "','"; each branch is escaped.
+            var branchList = string.Join("','", mstBranchNo.Split(new[] { "','" }, StringSplitOptions.None).Select(EscapeSqlLiteral));
             // max_qty is summed over all stock-target rows of an item in the given branch.
             var QryStr = string.Format(@"select a.item_no,sum(b.max_qty) as max_qty from t_bd_item_info a
   inner join t_im_stock_target b on a.item_no=b.item_no
   where b.branch_no in ('{0}') and a.item_no in ('{1}')
-  group by a.item_no", EscapeSqlLiteral(mstBranchNo), string.Join("','", detDTOs.Select(x => EscapeSqlLiteral(x.item_no)).ToList()));
+  group by a.item_no", branchList, string.Join("','", detDTOs.Select(x => EscapeSqlLiteral(x.item_no)).ToList()));
             var dt = DBHelper.GetData(QryStr);
             if (dt.Rows.Count > 0)
             {
@@ -190,7 +192,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 if (wTits != null && wTits.Count > 0)
                 {
                     //查询当前分店（或大仓）下上述货号的库存量
-                    var QryStock = string.Format("select item_no,sum(stock_qty) as stock_qty from t_im_branch_stock where branch_no in ('{0}') and item_no in ('{1}') group by item_no", EscapeSqlLiteral(mstBranchNo),
+                    var QryStock = string.Format("select item_no,sum(stock_qty) as stock_qty from t_im_branch_stock where branch_no in ('{0}') and item_no in ('{1}') group by item_no", branchList,
                                                        string.Join("','", wTits.Select(t => EscapeSqlLiteral(t.item_no)).ToList()));
                     var ds = DBHelper.GetData(QryStock);
 
