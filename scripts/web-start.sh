@@ -39,7 +39,8 @@ http {
     }
 }
 CONF
-nohup fastcgi-mono-server4 /applications=/:"$app" /socket=tcp:127.0.0.1:"$fport" > "$run/fastcgi.log" 2>&1 &
+# MONO_IOMAP=all maps the Windows-style paths the code writes (log\) to the site's folders.
+MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/:"$app" /socket=tcp:127.0.0.1:"$fport" > "$run/fastcgi.log" 2>&1 &
 echo $! > "$run/fastcgi.pid"
 nohup nginx -c "$run/nginx.conf" > "$run/nginx.log" 2>&1 &
 echo $! > "$run/nginx.pid.main"

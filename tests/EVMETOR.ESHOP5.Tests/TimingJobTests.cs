@@ -23,8 +23,8 @@ namespace EVMETOR.ESHOP5.Tests
             // The job's own paths: on Linux single folders whose names hold backslashes (and, as this
             // runner's BaseDirectory lacks the trailing separator, beside the output folder).
             string log = AppDomain.CurrentDomain.BaseDirectory + "log\\", zip = AppDomain.CurrentDomain.BaseDirectory + "webservice\\zip\\";
-            string old = NewFile(log, "v6old.log", 5, 61), young = NewFile(log, "v6young.log", 0, 10);
-            string nested = NewFile(Path.Combine(log, "v6sub"), "v6young.log", 0, 10), zipped = NewFile(zip, "v6young.zip", 0, 10);
+            string old = NewFile(log, "v6old.log", 5, 61), young = NewFile(log, "v6young.log", 5, 10);
+            string nested = NewFile(Path.Combine(log, "v6sub"), "v6young.log", 5, 10), zipped = NewFile(zip, "v6young.zip", 0, 10);
             Directory.CreateDirectory(Path.Combine(log, "v6empty"));
             new CleanerJob().Execute(null);
             Assert.Equal(new[] { false, true, true, false, false },

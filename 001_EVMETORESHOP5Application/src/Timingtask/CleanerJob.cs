@@ -78,7 +78,7 @@ namespace EVMETOR.ESHOP5.Application.Timingtask
                 if (difference.Days <= logScopeDays)
                 {
                     TimeSpan lastWriteTimeDifference = DateTime.Now - file.LastWriteTime;
-                    if (!(lastWriteTimeDifference.Days <= logScopeDays && file.Length >= 2L))
+                    if (lastWriteTimeDifference.Days <= logScopeDays && file.Length >= 2L)
                     {
                         continue;
                     }
