@@ -21,5 +21,14 @@ VALUES ('7001', N'甲店', '77', '0', '0000', '0', '7001'), ('700101', N'甲店�
             Assert.Equal(new[] { "7001", "700101", "7003" }, rows.Select(r => r.id).OrderBy(x => x).ToArray());
             Assert.Equal("甲店", rows.Single(r => r.id == "700101").apply_branch_name);
         }
+
+        [Fact]
+        public void QueryBranches_pages_the_matches_and_counts_them_all()
+        {
+            int total;
+            var rows = new CommonAppService().QueryBranches("0000", "0", false, "", "", "", "", "700", 2, 2, out total, "1001");
+            Assert.Equal("7003", rows.Single().id);
+            Assert.Equal(3, total);
+        }
     }
 }

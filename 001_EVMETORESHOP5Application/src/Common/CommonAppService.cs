@@ -26,8 +26,6 @@ namespace EVMETOR.ESHOP5.Application.Common
                 isChain = true;
                 chainStoreType = "1";
             }
-            // total is set to 1 and never counted, even when paging.
-            total = 1;
             var objs = Repository.t_bd_branch_info.Where(b => b.IsClose != "1");
 
             if (!string.IsNullOrEmpty(query.Trim()) && !string.IsNullOrWhiteSpace(query.Trim()))
@@ -147,6 +145,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                          join b in v on t.apply_branch_no equals b.branch_no into left1
                          from l1 in left1.DefaultIfEmpty()
                          select new BranchDTO { id = t.branch_no, name = t.branch_name, man = t.branch_man, tel = t.branch_tel, apply_branch_no = l1.branch_no, apply_branch_name = l1.branch_name };
+            total = result.Count();
             // Paging needs both pageIndex and pageSize, otherwise every match is returned;
             // pageIndex is 1-based, so pageIndex 3 with pageSize 20 skips 40 rows and takes 20.
             if (pageIndex != null && pageSize != null)
