@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Tests
     /// <summary>
     /// Supplier sales and daily reports, new-item sales per warehouse, historical stock analysis
     /// and the report grid columns, on branches 8601 (with sub-branch 860101) and 8602, items
-    /// Q86I1 (new, supplier Q86S1) and Q86I2 (old, supplier Q86S2) and operators 8601 to 8603.
+    /// Q86I1 (new, supplier Q86S1) and Q86I2 (old, supplier Q86S2) and operators 8601 to 8605.
     /// </summary>
     public class RptReportGridColumnTests
     {
@@ -34,8 +34,9 @@ INSERT INTO t_im_flow (branch_no, item_no, supcust_no, oper_date, trans_no, shee
 VALUES ('860101', 'Q86I1', 'Q86S1', '2024-05-01 10:00', 'PI', 10, 100), ('8601', 'Q86I1', 'Q86S1', '2024-05-05 10:00', 'PI', 40, 240),
 ('8601', 'Q86I1', 'Q86S1', '2024-05-06 10:00', 'RO', 5, 30), ('8601', 'Q86I1', NULL, '2024-05-07 10:00', 'DO', 2, 12),
 ('8601', 'Q86I1', NULL, '2024-05-08 10:00', 'OO', -1, -6), ('8601', 'Q86I1', 'Q86S1', '2024-06-10 10:00', 'PI', 10, 60)
-INSERT INTO t_sys_operator (oper_id, branch_no) VALUES ('8601', '8601'), ('8602', '8602'), ('8603', '0000')
-INSERT INTO t_sys_oper_price_grant (oper_id, grant_type) VALUES ('8601', 'Sale'), ('8601', 'sale'), ('8603', 'Cost'), ('8603', 'cost'), ('8603', 'Gross')
+INSERT INTO t_sys_operator (oper_id, branch_no) VALUES ('8601', '8601'), ('8602', '8602'), ('8603', '0000'), ('8604', '8602'), ('8605', '8602')
+INSERT INTO t_sys_oper_price_grant (oper_id, grant_type) VALUES ('8601', 'Sale'), ('8601', 'sale'), ('8603', 'Cost'), ('8603', 'cost'), ('8603', 'Gross'),
+('8604', 'Sale'), ('8604', 'Cost'), ('8605', 'Sales'), ('8605', 'Inventory')
 INSERT INTO t_sys_grid_column_setting (flag, operId, field, title, width, formatter, orderIndex)
 VALUES ('RptSupplierBranchStock', '', 'branch_no', N'门店', 80, '', 1), ('RptSupplierBranchStock', '', 'cost_amt', N'库存金额', 80, 'amount', 6),
 ('RptSupplierBranchSale', '', 'branch_no', N'门店', 80, '', 1), ('RptSupplierBranchSale', '8603', 'sup_name', N'供应商', 80, '', 9),
@@ -171,7 +172,9 @@ UPDATE t_sys_system SET sys_var_value = N'1/颜色' WHERE sys_var_id = 'item_pro
         [InlineData("RptSupplierBranchSale", "8603", "cost_amt,sup_name")]
         [InlineData("RptSupplierJxcDaySum", "8601", "branch_no,pos_cost,pos_amt")]
         [InlineData("RptSupplierJxcDaySum", "8603", "branch_no,pi_amt,ro_amt,pos_cost")]
+        [InlineData("RptSupplierJxcDaySum", "8604", "branch_no,pos_cost,pos_amt")]
         [InlineData("RptDaysumAnalysis", "8602", "branch_no,olevel_clsno,olevel_clsnname,tlevel_clsno,tlevel_clsnname,age_id,year_no,season_no,price_property,first_pi_date,last_pi_date")]
+        [InlineData("RptDaysumAnalysis", "8605", "branch_no,init_amt2,pos_amt,pos_ret_amt,pos_send_amt,settle_amt,compute_settle_amt,nosettle_amt,settle_amt2,oo_amt,avg_cost_amt,avg_profit_amt,cost_price,sale_price,cost_change_amt,olevel_clsno,olevel_clsnname,tlevel_clsno,tlevel_clsnname,age_id,year_no,season_no,price_property,avg_rate,first_pi_date,last_pi_date")]
         [InlineData("RptHistoricalStockAnaly", "8601", "branch_no,pro_code_name1:颜色,sale_price,init_amt2,pi_sale_amt,pos_sale_amt,sale_per,settle_amt2")]
         public void Grid_columns_follow_the_operators_price_rights(string flag, string operId, string expected)
         {

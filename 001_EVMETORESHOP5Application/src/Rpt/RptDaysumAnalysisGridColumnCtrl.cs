@@ -833,8 +833,9 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                 cols.Add(season_no_setting);
                 cols.Add(price_property_setting);
 
-                // Inventory also shows avg_rate, independently of Sales.
-                if (operPriceRights.Contains(PriceGrantType.Inventory))
+                // Inventory also shows avg_rate, which Sales has already added when the operator
+                // holds both rights.
+                if (operPriceRights.Contains(PriceGrantType.Inventory) && !operPriceRights.Contains(PriceGrantType.Sales))
                 {
                     cols.Add(avg_rate_setting);
                 }

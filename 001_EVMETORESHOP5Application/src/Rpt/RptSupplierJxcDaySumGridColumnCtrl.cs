@@ -33,14 +33,14 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             }
             else
             {
-                // Sale shows both retail columns and Cost shows the retail cost, so an operator
-                // holding both rights gets col3 added twice.
+                // Sale shows both retail columns and Cost shows the retail cost, which Sale has
+                // already added when the operator holds both rights.
                 if (rights.Contains(PriceGrantType.Sale))
                 {
                     cols.Add(col3);
                     cols.Add(col4);
                 }
-                if (rights.Contains(PriceGrantType.Cost))
+                if (rights.Contains(PriceGrantType.Cost) && !rights.Contains(PriceGrantType.Sale))
                 {
                     cols.Add(col3);
                 }
