@@ -683,8 +683,8 @@ GO
 -- one t_vip_rebate_sale_compute row (rebate_status '0', unpaid) per approved plan that covers it:
 -- the sale's day lies within the plan's dates (or plan_limit is '1'), the branch is one of the
 -- plan's branches, the member's level is one of its levels ('ALL' or a comma list). Its sale_amt
--- is the sum of the sale lines whose item is in the plan's ranges (a category prefix or a brand;
--- every item when the plan has none) and not among its excluded items, and rebate_amt is
+-- is the sum of the sale lines whose item is in the plan's ranges (a category prefix; every item
+-- when the plan has none) and not among its excluded items, and rebate_amt is
 -- sale_amt * reward_ratio / 100. The branch's rebate_break mark moves to the last sale looked at,
 -- so sales that no plan covers are not listed again. @num is 1 on success.
 CREATE PROCEDURE pr_vip_rebate_plan_compute
@@ -720,7 +720,7 @@ BEGIN
       AND (ISNULL(p.vip_type, 'ALL') = 'ALL' OR ',' + p.vip_type + ',' LIKE '%,' + v.vip_type + ',%')
       AND l.flow_no = s.flow_no AND i.item_no = l.item_no
       AND (NOT EXISTS (SELECT 1 FROM t_vip_rebate_plan_range r WHERE r.plan_no = p.plan_no)
-           OR EXISTS (SELECT 1 FROM t_vip_rebate_plan_range r WHERE r.plan_no = p.plan_no AND (i.item_clsno LIKE r.code_no + '%' OR i.item_brand = r.code_no)))
+           OR EXISTS (SELECT 1 FROM t_vip_rebate_plan_range r WHERE r.plan_no = p.plan_no AND i.item_clsno LIKE r.code_no + '%'))
       AND NOT EXISTS (SELECT 1 FROM t_vip_rebate_plan_exclude x WHERE x.plan_no = p.plan_no AND x.item_no = l.item_no)
     GROUP BY s.flow_no, p.plan_no, s.card_id, s.ope_date, p.reward_ratio
 

@@ -11,7 +11,8 @@ namespace EVMETOR.ESHOP5.Tests
         static VipRebateComputeTests()
         {
             // Member sales ('0'/'2' with a sale text) from the start date 2020-01-01 on; V622's
-            // first sale lies under its rebate_break mark, its third one is computed already.
+            // first sale lies under its rebate_break mark, its third one is computed already. V6PA's
+            // ranges are categories: V6I4's brand V6B, a range code, doesn't bring it in.
             Db.Exec(@"IF NOT EXISTS (SELECT 1 FROM t_vip_rebate_system_set WHERE sys_var_id = 'sale_vip_rebate' AND branch_no = '0000')
     INSERT INTO t_vip_rebate_system_set (sys_var_id, branch_no, oper_date) VALUES ('sale_vip_rebate', '0000', '2020-01-01')
 INSERT INTO t_bd_branch_info (branch_no, branch_name) VALUES ('V611', N'V6算'), ('V621', N'V6甲'), ('V622', N'V6乙'), ('V631', N'V6返')
@@ -26,7 +27,7 @@ INSERT INTO t_rm_vip_acclist (branch_no, flow_no, oper_type, ope_date, oper_des,
 INSERT INTO t_vip_rebate_system_set (sys_var_id, branch_no, flow_id) SELECT 'rebate_break', 'V622', flow_id FROM t_rm_vip_acclist WHERE flow_no = 'V6F02'
 INSERT INTO t_vip_rebate_sale_compute (flow_no, plan_no, branch_no, card_id, rebate_amt, rebate_status) VALUES ('V6F04', 'V6P0', 'V622', 'V6M1', 1, '1'),
 ('V6F31', 'V6P0', 'V631', 'V6M2', 1, '0'), ('V6F32', 'V6P0', 'V631', 'V6M2', 2, '0'), ('V6F33', 'V6P0', 'V631', 'V6M3', 4, '0'), ('V6F34', 'V6P0', 'V631', 'V6M1', 8, '1')
-INSERT INTO t_bd_item_info (item_no, item_clsno, item_brand) VALUES ('V6I1', 'V6C01', 'B1'), ('V6I2', 'V6C02', 'V6B'), ('V6I3', 'V6C01', 'B1'), ('V6I4', 'X1', 'X1')
+INSERT INTO t_bd_item_info (item_no, item_clsno, item_brand) VALUES ('V6I1', 'V6C01', 'B1'), ('V6I2', 'V6C02', 'V6B'), ('V6I3', 'V6C01', 'B1'), ('V6I4', 'X1', 'V6B')
 INSERT INTO t_rm_saleflow (flow_no, flow_id, item_no, sale_money) VALUES ('V6F11', 1, 'V6I1', 100), ('V6F11', 2, 'V6I2', 50), ('V6F11', 3, 'V6I3', 30),
 ('V6F11', 4, 'V6I4', 20), ('V6F13', 1, 'V6I1', 10), ('V6F14', 1, 'V6I4', 40)
 INSERT INTO t_vip_rebate_plan_master (plan_no, approve_flag, begin_date, end_date, plan_limit, reward_ratio, vip_type) VALUES
