@@ -567,6 +567,7 @@ namespace SqlServerStandIn
             }
             if (r.Columns != null)
             {
+                r.Columns.ForEach(c => c.Name = Spelling(t, c.Name));
                 _sink.ResultSet(r.Columns, r.Rows);
                 _rowCount = r.Rows.Count;
             }
@@ -582,6 +583,17 @@ namespace SqlServerStandIn
             {
                 _rowCount = 0;
             }
+        }
+
+        /// <summary>
+        /// A result column's name as the statement spells it (an AS alias first), as SQL Server
+        /// returns it; PostgreSQL gives it folded to lower case.
+        /// </summary>
+        private static string Spelling(List<Token> t, string name)
+        {
+            Func<Token, bool> spells = x => (x.Kind == TokenKind.Word || x.Kind == TokenKind.Quoted) && string.Equals(x.Value, name, StringComparison.OrdinalIgnoreCase);
+            var spelled = t.Where((x, k) => k > 0 && t[k - 1].Is("AS") && spells(x)).FirstOrDefault() ?? t.FirstOrDefault(spells);
+            return spelled?.Value ?? name;
         }
 
         private void Declare(List<Token> t, Frame f)
