@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Core
     /// insert, modify and delete, with hooks around each step. A list row (TDTO) and a sheet
     /// (TDetailDTO) are read from the entity's columns of the same names.
     /// </summary>
-    public class BaseInfoAppService<TDTO, TDetailDTO, TEntity> : BaseAppService
+    public abstract class BaseInfoAppService<TDTO, TDetailDTO, TEntity> : BaseAppService
         where TDTO : BaseEntityDTO, new()
         where TDetailDTO : BaseEntityDTO, new()
         where TEntity : class, new()
@@ -49,20 +49,11 @@ namespace EVMETOR.ESHOP5.Application.Core
             return true;
         }
 
-        protected virtual TEntity CreateEntity(TDetailDTO dto, string operId)
-        {
-            return Copy<TEntity>(dto);
-        }
+        protected abstract TEntity CreateEntity(TDetailDTO dto, string operId);
 
-        protected virtual TEntity CreateEntityForDelete(TDTO dto)
-        {
-            return Copy<TEntity>(dto);
-        }
+        protected abstract TEntity CreateEntityForDelete(TDTO dto);
 
-        protected virtual Expression<Func<TDTO, object>> CreateDefaultOrderByExpression()
-        {
-            return null;
-        }
+        protected abstract Expression<Func<TDTO, object>> CreateDefaultOrderByExpression();
 
         /// <summary>
         /// The first sheet matching every condition, or null when there is none.
@@ -107,59 +98,9 @@ namespace EVMETOR.ESHOP5.Application.Core
             return query.ToList();
         }
 
-        public virtual TDetailDTO Insert(TDetailDTO data, string operId, string operName, string branchNo, string branchName, ref string error)
-        {
-            if (data == null)
-            {
-                throw new ArgumentNullException("data");
-            }
-            try
-            {
-                TEntity entity = CreateEntity(data, operId);
-                using (var trans = Repository.Database.BeginTransaction())
-                {
-                    BeforeInsert(entity, operId, operName, branchNo, branchName);
-                    Repository.Add(entity);
-                    Repository.Save();
-                    AfterInsert(entity, operId, operName, branchNo, branchName);
-                    trans.Commit();
-                }
-                DealReturnDTOAfterInsert(data, entity, operId, operName, branchNo, branchName);
-                return data;
-            }
-            catch (Exception ex)
-            {
-                error = ex.Message;
-                return null;
-            }
-        }
+        public abstract TDetailDTO Insert(TDetailDTO data, string operId, string operName, string branchNo, string branchName, ref string error);
 
-        public virtual TDetailDTO Modify(TDetailDTO data, string operId, string operName, string branchNo, string branchName, ref string error)
-        {
-            if (data == null)
-            {
-                throw new ArgumentNullException("data");
-            }
-            try
-            {
-                TEntity entity = CreateEntity(data, operId);
-                using (var trans = Repository.Database.BeginTransaction())
-                {
-                    BeforeModify(entity, operId, operName, branchNo, branchName);
-                    Repository.Update(entity);
-                    Repository.Save();
-                    AfterModify(entity, operId, operName, branchNo, branchName);
-                    trans.Commit();
-                }
-                DealReturnDTOAfterModify(data, entity, operId, operName, branchNo, branchName);
-                return data;
-            }
-            catch (Exception ex)
-            {
-                error = ex.Message;
-                return null;
-            }
-        }
+        public abstract TDetailDTO Modify(TDetailDTO data, string operId, string operName, string branchNo, string branchName, ref string error);
 
         public virtual bool Delete(TDTO data, string operId, string operName, string branchNo, string branchName, ref string error)
         {
@@ -216,7 +157,8 @@ namespace EVMETOR.ESHOP5.Application.Core
 
         private static LambdaExpression StripConvert(Expression<Func<TDTO, object>> orderBy)
         {
-            var body = orderBy.Body is UnaryExpression unary && unary.NodeType == ExpressionType.Convert ? unary.Operand : orderBy.Body;
+            var unary = orderBy.Body as UnaryExpression;
+            var body = unary != null && unary.NodeType == ExpressionType.Convert ? unary.Operand : orderBy.Body;
             return Expression.Lambda(body, orderBy.Parameters);
         }
 
