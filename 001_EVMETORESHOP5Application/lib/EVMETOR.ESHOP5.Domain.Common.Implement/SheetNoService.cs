@@ -15,16 +15,7 @@ namespace EVMETOR.ESHOP5.Domain.Common.Implement
     {
         public string GetSheetNo(string sheetType, string branchNo)
         {
-            try
-            {
-                return sheetType + branchNo + NextValue(sheetType, branchNo).ToString("D6");
-            }
-            catch (SqlException)
-            {
-                // The first numbers of a new type and branch can race to insert the counter row;
-                // the loser fails on the key and tries once more, then finds the row.
-                return sheetType + branchNo + NextValue(sheetType, branchNo).ToString("D6");
-            }
+            return sheetType + branchNo + NextValue(sheetType, branchNo).ToString("D6");
         }
 
         /// <summary>

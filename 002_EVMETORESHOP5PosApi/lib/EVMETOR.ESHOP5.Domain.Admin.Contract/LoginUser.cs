@@ -5,10 +5,6 @@ namespace EVMETOR.ESHOP5.Domain.Admin.Contract
     /// </summary>
     public class LoginUser
     {
-        public string OperId { get; set; }
-
-        public string BranchNo { get; set; }
-
         /// <summary>
         /// The product's trade version (the database version).
         /// </summary>

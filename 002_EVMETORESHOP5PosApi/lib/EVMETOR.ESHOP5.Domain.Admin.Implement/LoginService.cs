@@ -23,7 +23,7 @@ namespace EVMETOR.ESHOP5.Domain.Admin.Implement
             return new AuthResult
             {
                 Success = true,
-                LoginUser = new LoginUser { OperId = oper.oper_id, BranchNo = oper.branch_no }
+                LoginUser = new LoginUser()
             };
         }
     }
