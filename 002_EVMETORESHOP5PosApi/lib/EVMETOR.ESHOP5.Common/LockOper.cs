@@ -67,8 +67,12 @@ namespace EVMETOR.ESHOP5.Common
                 string answer = Send(ConfigurationManager.AppSettings["LicenseServerUrl"] + "GrantInfoSoftV2", requestInfo);
                 result = JsonConvert.DeserializeObject<LockOperResult<LockGrantResultData>>(answer) ?? new LockOperResult<LockGrantResultData>();
             }
-            catch (Exception ex) when (ex is WebException || ex is JsonException || ex is UriFormatException)
+            catch (Exception ex)
             {
+                if (!(ex is WebException || ex is JsonException || ex is UriFormatException))
+                {
+                    throw;
+                }
                 result = new LockOperResult<LockGrantResultData> { Message = ex.Message };
             }
             if (!result.Success || result.Data == null)
@@ -100,8 +104,12 @@ namespace EVMETOR.ESHOP5.Common
             {
                 response = (HttpWebResponse)request.GetResponse();
             }
-            catch (WebException ex) when (ex.Response != null)
+            catch (WebException ex)
             {
+                if (ex.Response == null)
+                {
+                    throw;
+                }
                 response = (HttpWebResponse)ex.Response;
             }
             using (response)
