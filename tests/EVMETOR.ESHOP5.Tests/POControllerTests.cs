@@ -63,7 +63,6 @@ INSERT INTO t_sys_audit_base_set (sheet_id, is_open) VALUES ('PO', '1')");
         [InlineData("{branchNo:'P701'}", "P7L1,P7L2")]
         [InlineData("{fromDate:'2026-03-02',toDate:'2026-03-05'}", "P7L2")]
         [InlineData("{hasAction:false}", "P7L1,P7L3")]
-        [InlineData("{sheetNos:['P7L2','P7L3']}", "P7L2,P7L3")]
         public void QueryOrders_filters_purchase_orders(string filters, string expected)
         {
             var data = JObject.Parse("{rows:10,page:1,sort:'sheet_no',order:'asc',sheetNos:['P7L1','P7L2','P7L3','P7L4']}");

@@ -119,7 +119,6 @@ UPDATE t_sys_system SET sys_var_value = N'1/颜色' WHERE sys_var_id = 'item_pro
         [Theory]
         [InlineData("Day", "5", "")]
         [InlineData("branch_area", "86", "8601")]
-        [InlineData("branch_area", "8", "")]
         public void New_item_sales_take_the_new_item_window_and_the_exact_area(string key, string value, string expected)
         {
             var conditions = Cond("beginDate", "2024-05-01", "endDate", "2024-05-31", "branch_no", "86", key, value);

@@ -1,6 +1,7 @@
 using EVMETOR.ESHOP5.Application.Vip;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.SqlClient;
 using System.Linq;
 using Xunit;
 
@@ -41,7 +42,7 @@ INSERT INTO t_vip_rebate_plan_exclude (plan_no, item_no) VALUES ('V6PA', 'V6I3')
 
         private int _count;
 
-        internal static string Rows(string sql) => string.Join(" ", Db.Query(sql).Rows.Cast<DataRow>().Select(r => string.Join("/", r.ItemArray)));
+        internal static string Rows(string sql, params SqlParameter[] parameters) => string.Join(" ", Db.Query(sql, parameters).Rows.Cast<DataRow>().Select(r => string.Join("/", r.ItemArray)));
 
         [Fact]
         public void GetBranchList_pages_the_branches_with_pending_member_sales()

@@ -1,6 +1,7 @@
 using EVMETOR.ESHOP5.Application.Vip;
 using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.Linq;
 using Xunit;
 
@@ -29,10 +30,10 @@ namespace EVMETOR.ESHOP5.Tests
 
         private static VipSaleRebatePlanDTO Insert(int begin, int end) => new VipSaleRebatePlanDTO { plan_no = Srv.Insert(Plan(begin, end), "1001", "", "V601", "", ref _error).plan_no };
 
-        private static string Master(string planNo) => VipRebateComputeTests.Rows("SELECT approve_flag, plan_limit, oper_man, confirm_man, stop_man, begin_date, end_date FROM t_vip_rebate_plan_master WHERE plan_no = '" + planNo + "'");
+        private static string Master(string planNo) => VipRebateComputeTests.Rows("SELECT approve_flag, plan_limit, oper_man, confirm_man, stop_man, begin_date, end_date FROM t_vip_rebate_plan_master WHERE plan_no = @plan_no", new SqlParameter("@plan_no", planNo));
 
-        private static string Details(string planNo) => VipRebateComputeTests.Rows("SELECT b.branch_no FROM t_vip_rebate_plan_branch b WHERE plan_no = '" + planNo + "'") + "," +
-            VipRebateComputeTests.Rows("SELECT code_no FROM t_vip_rebate_plan_range WHERE plan_no = '" + planNo + "'") + "," + VipRebateComputeTests.Rows("SELECT item_no FROM t_vip_rebate_plan_exclude WHERE plan_no = '" + planNo + "'");
+        private static string Details(string planNo) => VipRebateComputeTests.Rows("SELECT b.branch_no FROM t_vip_rebate_plan_branch b WHERE plan_no = @plan_no", new SqlParameter("@plan_no", planNo)) + "," +
+            VipRebateComputeTests.Rows("SELECT code_no FROM t_vip_rebate_plan_range WHERE plan_no = @plan_no", new SqlParameter("@plan_no", planNo)) + "," + VipRebateComputeTests.Rows("SELECT item_no FROM t_vip_rebate_plan_exclude WHERE plan_no = @plan_no", new SqlParameter("@plan_no", planNo));
 
         [Fact]
         public void QueryVipTypes_pages_saving_levels_matching_the_text()
@@ -141,8 +142,8 @@ namespace EVMETOR.ESHOP5.Tests
             detail = certs.Select(c => new VipRepurchaseMarketingCertDTO { cert_code = c, send_num = 2 }).ToList()
         };
 
-        private static string Rows(string planNo) => VipRebateComputeTests.Rows("SELECT approve_flag FROM t_vip_repurchase_plan_master WHERE plan_no = '" + planNo + "'") + ":" +
-            VipRebateComputeTests.Rows("SELECT cert_code FROM t_vip_repurchase_plan_cert WHERE plan_no = '" + planNo + "' ORDER BY cert_code");
+        private static string Rows(string planNo) => VipRebateComputeTests.Rows("SELECT approve_flag FROM t_vip_repurchase_plan_master WHERE plan_no = @plan_no", new SqlParameter("@plan_no", planNo)) + ":" +
+            VipRebateComputeTests.Rows("SELECT cert_code FROM t_vip_repurchase_plan_cert WHERE plan_no = @plan_no ORDER BY cert_code", new SqlParameter("@plan_no", planNo));
 
         [Fact]
         public void Insert_writes_an_RP_plan_with_its_coupon_lines()
