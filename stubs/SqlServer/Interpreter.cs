@@ -1,10 +1,9 @@
 // Stand-in for SQL Server: the batch interpreter. It splits a T-SQL batch into statements (T-SQL
-// needs no semicolons), runs the control flow itself (IF/ELSE, WHILE, BEGIN/END, TRY/CATCH, RETURN),
+// needs no semicolons), runs the control flow itself (IF/ELSE, WHILE, BEGIN/END, RETURN),
 // keeps the variables (sent to PostgreSQL as parameters), stores procedures and runs them on EXEC,
 // and hands every other statement to the Translator and then to PostgreSQL.
 using System.Data;
 using System.Globalization;
-using System.Text.RegularExpressions;
 using NpgsqlTypes;
 
 namespace SqlServerStandIn
@@ -17,14 +16,12 @@ namespace SqlServerStandIn
 
     internal sealed record IfStmt(List<Token> Test, bool Loop, Stmt Then, Stmt Else) : Stmt;
 
-    internal sealed record TryStmt(BlockStmt Try, BlockStmt Catch) : Stmt;
-
     /// <summary>Splits T-SQL tokens into statements and control-flow blocks.</summary>
     internal static class Parser
     {
         private static readonly HashSet<string> Starts = new HashSet<string>(
             ("SELECT INSERT UPDATE DELETE MERGE DECLARE SET IF ELSE WHILE BEGIN END RETURN EXEC EXECUTE CREATE ALTER DROP " +
-             "TRUNCATE PRINT RAISERROR THROW COMMIT ROLLBACK SAVE USE BREAK CONTINUE WITH GOTO OPEN FETCH WAITFOR").Split(' '));
+             "TRUNCATE PRINT COMMIT ROLLBACK SAVE USE WITH WAITFOR").Split(' '));
 
         public static BlockStmt Parse(List<Token> t)
         {
@@ -55,15 +52,8 @@ namespace SqlServerStandIn
             bool tran = i + 1 < t.Count && (t[i + 1].Is("TRAN") || t[i + 1].Is("TRANSACTION") || t[i + 1].Is("DISTRIBUTED"));
             if (first.Is("BEGIN") && !tran)
             {
-                bool isTry = i + 1 < t.Count && t[i + 1].Is("TRY");
-                i += isTry ? 2 : 1;
-                var body = Block(t, ref i, isTry);
-                if (!isTry)
-                {
-                    return body;
-                }
-                i += 2;
-                return new TryStmt(body, Block(t, ref i, true));
+                i++;
+                return Block(t, ref i);
             }
             if (first.Is("IF") || first.Is("WHILE"))
             {
@@ -106,7 +96,7 @@ namespace SqlServerStandIn
             return k < t.Count && (t[k].Is("PROC") || t[k].Is("PROCEDURE") || t[k].Is("FUNCTION") || t[k].Is("VIEW") || t[k].Is("TRIGGER"));
         }
 
-        private static BlockStmt Block(List<Token> t, ref int i, bool named)
+        private static BlockStmt Block(List<Token> t, ref int i)
         {
             var b = new BlockStmt(new List<Stmt>());
             while (true)
@@ -121,7 +111,7 @@ namespace SqlServerStandIn
                 }
                 if (t[i].Is("END"))
                 {
-                    i += named ? 2 : 1;
+                    i++;
                     return b;
                 }
                 b.Body.Add(Next(t, ref i));
@@ -236,12 +226,6 @@ namespace SqlServerStandIn
                             continue;
                         }
                         break;
-                    case "FETCH":
-                        if (prev.Is("ROWS") || prev.Is("ROW"))
-                        {
-                            continue;
-                        }
-                        break;
                 }
                 return i;
             }
@@ -258,9 +242,8 @@ namespace SqlServerStandIn
         private readonly Session _s;
         private readonly IResultSink _sink;
         private long _rowCount;
-        private SqlServerError _error;
 
-        private enum Flow { Next, Break, Continue, Return }
+        private enum Flow { Next, Return }
 
         private sealed class Frame
         {
@@ -323,10 +306,6 @@ namespace SqlServerStandIn
                     while (Test(c.Test, f))
                     {
                         var flow = Run(c.Then, f);
-                        if (flow == Flow.Break)
-                        {
-                            break;
-                        }
                         if (flow == Flow.Return)
                         {
                             return flow;
@@ -335,16 +314,6 @@ namespace SqlServerStandIn
                     return Flow.Next;
                 case IfStmt c:
                     return Run(Test(c.Test, f) ? c.Then : c.Else, f);
-                case TryStmt t:
-                    try
-                    {
-                        return Run(t.Try, f);
-                    }
-                    catch (SqlServerError ex)
-                    {
-                        _error = ex;
-                        return Run(t.Catch, f);
-                    }
                 default:
                     return Simple(((SimpleStmt)s).T, f);
             }
@@ -370,10 +339,6 @@ namespace SqlServerStandIn
                     break;
                 case "RETURN":
                     return Flow.Return;
-                case "BREAK":
-                    return Flow.Break;
-                case "CONTINUE":
-                    return Flow.Continue;
                 case "BEGIN":
                     _s.BeginTransaction(IsolationLevel.ReadCommitted);
                     break;
@@ -388,20 +353,6 @@ namespace SqlServerStandIn
                 case "USE":
                 case "WAITFOR":
                     break;
-                case "RAISERROR":
-                    Raise(t, f);
-                    break;
-                case "THROW":
-                    if (t.Count == 1 && _error != null)
-                    {
-                        throw _error;
-                    }
-                    var a = Split(t, 1, t.Count);
-                    throw new SqlServerError(Convert.ToString(Eval(a[1], f), CultureInfo.InvariantCulture), Convert.ToInt32(Eval(a[0], f)));
-                case "GOTO":
-                case "OPEN":
-                case "FETCH":
-                    throw new SqlServerError(first + " (labels and cursors) is not supported by this server.");
                 case "CREATE":
                 case "ALTER":
                 case "DROP":
@@ -422,25 +373,15 @@ namespace SqlServerStandIn
         private string Bind(Token t, Frame f, List<Variable> binds)
         {
             string name = t.Text.ToLowerInvariant();
-            string inline = name switch
+            if (name == "@@identity")
             {
-                "@@identity" => "ss_scope_identity()",
-                "@@spid" => "pg_backend_pid()",
-                "@@version" => "('Microsoft SQL Server 2012 (stand-in on ' || version() || ')')",
-                "@@servername" => "'localhost'",
-                _ => null
-            };
-            if (inline != null)
-            {
-                return inline;
+                return "ss_scope_identity()";
             }
             var v = name switch
             {
                 "@@rowcount" => new Variable { Type = "int", Value = (int)_rowCount },
                 "@@trancount" => new Variable { Type = "int", Value = _s.TranCount },
                 "@@error" => new Variable { Type = "int", Value = 0 },
-                "@@error_number" => new Variable { Type = "int", Value = _error?.Number ?? 0 },
-                "@@error_message" => new Variable { Type = "text", Value = (object)_error?.Message ?? DBNull.Value },
                 _ => Lookup(t, f)
             };
             if (v.Table != null)
@@ -598,10 +539,6 @@ namespace SqlServerStandIn
 
         private void Declare(List<Token> t, Frame f)
         {
-            if (t[1].Kind != TokenKind.Variable)
-            {
-                throw new SqlServerError("Cursors are not supported by this server.");
-            }
             foreach (var item in Split(t, 1, t.Count))
             {
                 string name = item[0].Text;
@@ -708,21 +645,6 @@ namespace SqlServerStandIn
                 {
                     targets[i].Value = Coerce(last[i], targets[i].Type);
                 }
-            }
-        }
-
-        private void Raise(List<Token> t, Frame f)
-        {
-            int close = t.FindLastIndex(x => x.IsSym(")"));
-            var a = Split(t, 2, close);
-            string format = Convert.ToString(Eval(a[0], f), CultureInfo.InvariantCulture);
-            int severity = Convert.ToInt32(Eval(a[1], f));
-            int arg = 3;
-            string message = Regex.Replace(format, "%[-+ 0#]*[0-9*]*(\\.[0-9*]+)?(h|l)?[a-zA-Z]|%%", m =>
-                m.Value == "%%" ? "%" : arg < a.Count ? Convert.ToString(Eval(a[arg++], f), CultureInfo.InvariantCulture) : "");
-            if (severity > 10)
-            {
-                throw new SqlServerError(message, 50000, (byte)Math.Min(severity, 16));
             }
         }
 

@@ -475,8 +475,7 @@ CREATE OR REPLACE FUNCTION public.ss_datediff(text, timestamp, timestamp) RETURN
 CREATE OR REPLACE FUNCTION public.ss_scope_identity() RETURNS numeric LANGUAGE plpgsql VOLATILE AS
   'BEGIN RETURN lastval(); EXCEPTION WHEN others THEN RETURN NULL; END';
 CREATE OR REPLACE FUNCTION public.ss_serverproperty(text) RETURNS text LANGUAGE sql STABLE AS $$
-  SELECT CASE lower($1) WHEN 'engineedition' THEN '3' WHEN 'productversion' THEN '11.0.3000.0' WHEN 'edition' THEN 'Enterprise Edition'
-    WHEN 'productlevel' THEN 'RTM' WHEN 'servername' THEN 'localhost' WHEN 'collation' THEN 'Chinese_PRC_CI_AS' END $$;
+  SELECT CASE lower($1) WHEN 'engineedition' THEN '3' END $$;
 CREATE OR REPLACE FUNCTION public.ss_object_id(text, text DEFAULT NULL) RETURNS int LANGUAGE plpgsql STABLE AS $$
 DECLARE n text := regexp_replace(regexp_replace(lower(replace(replace($1, '[', ''), ']', '')), '^tempdb\.[^.]*\.', ''), '^dbo\.', '');
 BEGIN

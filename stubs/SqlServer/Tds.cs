@@ -1,5 +1,5 @@
 // Stand-in for SQL Server (see Program.cs): the TDS 7.4 front end. It reads what SqlClient sends
-// (PRELOGIN, LOGIN7, SQL batches, RPC calls of sp_executesql and procedures, transaction-manager
+// (PRELOGIN, LOGIN7, SQL batches, RPC calls of sp_executesql, transaction-manager
 // requests) and writes back the token stream SqlClient expects. The work itself is done by Session.
 using System.Data;
 using System.Net.Sockets;
@@ -265,14 +265,9 @@ namespace SqlServerStandIn
                 sql = parameters[0].Value as string ?? "";
                 bound = parameters.Skip(2).ToList();
             }
-            else if (procName != null)
-            {
-                bound = parameters;
-                sql = "EXEC " + procName + " " + string.Join(", ", parameters.Select(p => p.Name + "=" + p.Name + (p.IsOutput ? " OUTPUT" : "")));
-            }
             else
             {
-                w.Error(new SqlServerError("Unsupported RPC procedure id " + procId));
+                w.Error(new SqlServerError("Unsupported RPC procedure " + (procName ?? "id " + procId)));
                 w.Done(0x0002, 0, 0, 0xFE);
                 return;
             }

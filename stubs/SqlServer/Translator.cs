@@ -22,10 +22,9 @@ namespace SqlServerStandIn
              "REPEATABLEREAD SERIALIZABLE NOWAIT NOEXPAND FORCESEEK FORCESCAN").Split(' '));
 
         private static readonly HashSet<string> Functions = new HashSet<string>(
-            ("ISNULL LEN DATALENGTH CHARINDEX IIF GETDATE SYSDATETIME GETUTCDATE SYSUTCDATETIME CURRENT_TIMESTAMP YEAR MONTH DAY " +
+            ("ISNULL LEN DATALENGTH CHARINDEX IIF GETDATE SYSDATETIME CURRENT_TIMESTAMP YEAR MONTH DAY " +
              "DATEPART DATEADD DATEDIFF CONVERT CAST TRY_CAST TRY_CONVERT COUNT COUNT_BIG SUM OBJECT_ID SCOPE_IDENTITY " +
-             "IDENT_CURRENT SERVERPROPERTY NEWID DB_NAME USER_NAME SUSER_SNAME SUSER_NAME REPLICATE SPACE STUFF ISNUMERIC " +
-             "ROUND LOG LOG10 CHAR ERROR_MESSAGE ERROR_NUMBER SQUARE").Split(' '));
+             "IDENT_CURRENT SERVERPROPERTY DB_NAME REPLICATE ROUND CHAR").Split(' '));
 
         private const string Now = "CAST(statement_timestamp() AS timestamp(3))";
 
@@ -406,7 +405,6 @@ namespace SqlServerStandIn
                         "CHARINDEX" => a.Count == 2 ? "strpos(lower(" + A(1) + "), lower(" + A(0) + "))" : "ss_charindex(" + All() + ")",
                         "IIF" => "(CASE WHEN " + A(0) + " THEN " + A(1) + " ELSE " + A(2) + " END)",
                         "GETDATE" or "SYSDATETIME" or "CURRENT_TIMESTAMP" => Now,
-                        "GETUTCDATE" or "SYSUTCDATETIME" => "CAST(statement_timestamp() AT TIME ZONE 'UTC' AS timestamp(3))",
                         "YEAR" or "MONTH" or "DAY" => "CAST(date_part('" + name.ToLowerInvariant() + "', CAST(" + A(0) + " AS timestamp)) AS int)",
                         "DATEPART" => "CAST(date_part('" + Part() + "', CAST(" + A(1) + " AS timestamp))" + (Part() == "dow" ? " + 1" : "") + " AS int)",
                         "DATEADD" => "(CAST(" + A(2) + " AS timestamp) + (" + A(1) + ") * INTERVAL '" + Interval(Part()) + "')",
@@ -415,18 +413,10 @@ namespace SqlServerStandIn
                         "OBJECT_ID" => "ss_object_id(" + A(0) + ")",
                         "SCOPE_IDENTITY" or "IDENT_CURRENT" => "ss_scope_identity()",
                         "SERVERPROPERTY" => "ss_serverproperty(" + A(0) + ")",
-                        "NEWID" => "gen_random_uuid()",
                         "DB_NAME" => "current_database()",
-                        "USER_NAME" or "SUSER_SNAME" or "SUSER_NAME" => "CAST(current_user AS text)",
                         "REPLICATE" => "repeat(" + All() + ")",
-                        "SPACE" => "repeat(' ', " + A(0) + ")",
-                        "STUFF" => "overlay(" + A(0) + " placing " + A(3) + " from " + A(1) + " for " + A(2) + ")",
-                        "ISNUMERIC" => "(CASE WHEN CAST(" + A(0) + " AS text) ~ '^\\s*[-+]?([0-9]+\\.?[0-9]*|\\.[0-9]+)\\s*$' THEN 1 ELSE 0 END)",
                         "ROUND" => a.Count > 2 && _t[a[2].s].Text != "0" ? "trunc(" + A(0) + ", " + A(1) + ")" : "round(" + A(0) + ", " + A(1) + ")",
-                        "LOG" => a.Count > 1 ? "log(" + A(1) + ", " + A(0) + ")" : "ln(" + A(0) + ")",
-                        "LOG10" => "log(" + A(0) + ")",
                         "CHAR" => "chr(" + A(0) + ")",
-                        "SQUARE" => "power(" + A(0) + ", 2)",
                         _ => _variable(new Token { Kind = TokenKind.Variable, Text = "@@" + name.ToLowerInvariant(), Value = name })
                     };
                     break;
