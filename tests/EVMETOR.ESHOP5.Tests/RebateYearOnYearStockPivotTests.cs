@@ -110,6 +110,7 @@ INSERT INTO t_pc_branch_price (branch_no, item_no, sale_flag) VALUES ('9301', 'R
             Assert.Equal("3 150 100 60 20 0", string.Join(" ", sum.total, sum.row.thisyear_salesum.Value.ToString("0"), sum.row.lastyear_salesum.Value.ToString("0"),
                 sum.row.thisyear_profit.Value.ToString("0"), sum.row.lastyear_profit.Value.ToString("0"), sum.row.level));
             Assert.Equal("9302", service.Query(2, 2, null, true, conditions, "1001", "0000", "0", false, "", null).Single().branch_no);
+            Assert.Equal(3, service.Query(null, null, null, true, Cond("branch_no", "93"), "1001", "0000", "0", false, "", null).Count);
         }
 
         private static string Cells(IDictionary<string, object> row, params string[] keys)

@@ -1,5 +1,6 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Rpt;
+using EVMETOR.ESHOP5.Application.Vip;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -28,12 +29,13 @@ VALUES ('860101', '2024-05-01', 'Q86I1', 10, 2, 200, 40, 15), ('8601', '2024-05-
 INSERT INTO t_da_jxc_daysum (branch_no, oper_date, item_no, main_sup, init_qty, pos_qty, pos_amt, pos_ret_qty, pos_ret_amt, cost_price)
 VALUES ('8601', '2024-05-01', 'Q86I1', 'Q86S1', 5, 2, 40, 0, 0, 15), ('8601', '2024-05-02', 'Q86I1', 'Q86S1', 3, 1, 20, 0, 0, 15),
 ('8601', '2024-05-03', 'Q86I1', 'Q86S1', 2, 4, 80, 1, 20, 15), ('8602', '2024-05-02', 'Q86I1', 'Q86S1', 4, 0, 0, 0, 0, 15),
-('8602', '2024-05-02', 'Q86I2', 'Q86S2', 1, 1, 20, 0, 0, 12)
+('8602', '2024-05-02', 'Q86I2', 'Q86S2', 1, 1, 20, 0, 0, 12), ('8701', '2024-05-01', 'Q87I1', 'Q87S1', 5, 2, 40, 0, 0, 15)
 INSERT INTO t_im_branch_stock (branch_no, item_no, stock_qty) VALUES ('8601', 'Q86I1', 50), ('8602', 'Q86I1', 7), ('8602', 'Q86I2', 2)
 INSERT INTO t_im_flow (branch_no, item_no, supcust_no, oper_date, trans_no, sheet_qty, sheet_amt)
 VALUES ('860101', 'Q86I1', 'Q86S1', '2024-05-01 10:00', 'PI', 10, 100), ('8601', 'Q86I1', 'Q86S1', '2024-05-05 10:00', 'PI', 40, 240),
 ('8601', 'Q86I1', 'Q86S1', '2024-05-06 10:00', 'RO', 5, 30), ('8601', 'Q86I1', NULL, '2024-05-07 10:00', 'DO', 2, 12),
-('8601', 'Q86I1', NULL, '2024-05-08 10:00', 'OO', -1, -6), ('8601', 'Q86I1', 'Q86S1', '2024-06-10 10:00', 'PI', 10, 60)
+('8601', 'Q86I1', NULL, '2024-05-08 10:00', 'OO', -1, -6), ('8601', 'Q86I1', 'Q86S1', '2024-06-10 10:00', 'PI', 10, 60),
+('8701', 'Q87I1', 'Q87S1', '2024-05-01 09:00', 'PI', 10, 100), ('8701', 'Q87I1', 'Q87S1', '2024-05-01 11:00', 'RO', 3, 30)
 INSERT INTO t_sys_operator (oper_id, branch_no) VALUES ('8601', '8601'), ('8602', '8602'), ('8603', '0000'), ('8604', '8602'), ('8605', '8602')
 INSERT INTO t_sys_oper_price_grant (oper_id, grant_type) VALUES ('8601', 'Sale'), ('8601', 'sale'), ('8603', 'Cost'), ('8603', 'cost'), ('8603', 'Gross'),
 ('8604', 'Sale'), ('8604', 'Cost'), ('8605', 'Sales'), ('8605', 'Inventory')
@@ -88,6 +90,34 @@ UPDATE t_sys_system SET sys_var_value = N'1/颜色' WHERE sys_var_id = 'item_pro
             Assert.Equal(total, service.CreateReportSum(conditions, "1001", "0000", "0", false, "").total);
         }
 
+        /// <summary>
+        /// The base and the reports with their own queries take a sort or a filter only on their
+        /// columns; the sums take the filter too.
+        /// </summary>
+        [Theory]
+        [InlineData("no_such_column", "")]
+        [InlineData(null, "no_such_column > 1")]
+        public void Report_queries_refuse_a_sort_or_filter_on_no_column_of_the_report(string sort, string filter)
+        {
+            var conditions = Cond("beginDate", "2024-05-01", "endDate", "2024-05-31", "filter", filter);
+            var queries = new List<Action>
+            {
+                () => new RptSupplierBranchSaleAppService().Query(null, null, sort, true, conditions, "1001", "0000", "0", false, "", null),
+                () => new RptHistoricalStockAnalyAppService().Query(null, null, sort, true, conditions, "1001", "0000", "0", false, "", null),
+                () => new RptYearOnYearBasisAnalysisAppService().Query(null, null, sort, true, conditions, "1001", "0000", "0", false, "", null)
+            };
+            if (sort == null)
+            {
+                queries.Add(() => new RptSupplierBranchSaleAppService().CreateReportSum(conditions, "1001", "0000", "0", false, ""));
+                queries.Add(() => new RptHistoricalStockAnalyAppService().CreateReportSum(conditions, "1001", "0000", "0", false, ""));
+                queries.Add(() => new RptYearOnYearBasisAnalysisAppService().CreateReportSum(conditions, "1001", "0000", "0", false, ""));
+            }
+            foreach (var query in queries)
+            {
+                Assert.Throws<ArgumentException>(query);
+            }
+        }
+
         [Fact]
         public void Supplier_daily_totals_join_purchases_and_keep_the_whole_end_day()
         {
@@ -98,6 +128,9 @@ UPDATE t_sys_system SET sys_var_value = N'1/颜色' WHERE sys_var_id = 'item_pro
                 rows.Select(r => string.Join(" ", r.branch_no, r.branch_name, r.main_sup, r.sup_name, r.oper_date, N(r.init_qty), N(r.pi_amt), N(r.ro_amt), N(r.pos_cost), N(r.pos_amt), N(r.pos_profit), N(r.init_amt))));
             var sum = service.CreateReportSum(conditions, "1001", "0000", "0", false, "");
             Assert.Equal("2 8 100 0 45 60", string.Join(" ", sum.total, N(sum.row.init_qty), N(sum.row.pi_amt), N(sum.row.ro_amt), N(sum.row.pos_cost), N(sum.row.pos_amt)));
+            // A day with both a purchase and a return is one row.
+            var both = service.Query(null, null, null, true, Cond("branch_no", "8701", "sup_no", "Q87"), "1001", "0000", "0", false, "", null).Single();
+            Assert.Equal("5 100 30 30 40", string.Join(" ", N(both.init_qty), N(both.pi_amt), N(both.ro_amt), N(both.pos_cost), N(both.pos_amt)));
         }
 
         [Fact]
@@ -153,6 +186,7 @@ UPDATE t_sys_system SET sys_var_value = N'1/颜色' WHERE sys_var_id = 'item_pro
         [InlineData("1001", "build_start_date", "2024-01-01", "Q86I1 8601,Q86I1 8602")]
         [InlineData("1001", "pro_code1", "RED", "Q86I1 8601,Q86I1 8602")]
         [InlineData("1001", "filter", "stock_qty > 5", "Q86I1 8601,Q86I1 8602")]
+        [InlineData("1001", "filter", "branch_no = '8602' and (stock_qty > 5 or sup_name like N'%二')", "Q86I1 8602,Q86I2 8602")]
         [InlineData("8602", "", "", "Q86I1 8602,Q86I2 8602")]
         [InlineData("8699", "", "", "")]
         public void Historical_stock_takes_the_filters_and_the_operators_branches(string operId, string key, string value, string expected)

@@ -6,6 +6,9 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Text.RegularExpressions;
 
 namespace EVMETOR.ESHOP5.Application.Core
 {
@@ -57,7 +60,8 @@ namespace EVMETOR.ESHOP5.Application.Core
 
         /// <summary>
         /// One page of the detail rows. The positions are 1-based and inclusive; a null position
-        /// leaves that end open. filter is a condition of the client's, applied to the rows.
+        /// leaves that end open. filter is a condition of the client's, applied to the rows (see
+        /// GetFilter), and sort names columns of the rows.
         /// </summary>
         public virtual List<T> Query(int? beginPosition, int? endPosition, string sort, bool asc, Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo, DateTime? time)
         {
@@ -67,12 +71,12 @@ namespace EVMETOR.ESHOP5.Application.Core
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);
             }
             List<SqlParameter> paras = GetParams(conditions, time);
-            string realSort = string.IsNullOrEmpty(sort) ? GetDefaultSort() : sort;
+            string realSort = string.IsNullOrEmpty(sort) ? GetDefaultSort() : CheckSort(sort);
             string wrapSql = string.Format("WITH det AS({0}), ret AS (SELECT ROW_NUMBER() OVER(ORDER BY {1} {2}) AS rn, * FROM det WHERE 1=1 {3} ) SELECT * FROM ret WHERE 1=1 {4} {5}",
                 sql,
                 realSort,
                 !string.IsNullOrEmpty(sort) ? (asc ? "ASC" : "DESC") : "",
-                GetFilter(conditions),
+                GetFilter(GetFilterCondition(conditions), paras),
                 beginPosition.HasValue ? string.Format(" AND rn >= {0}", beginPosition.Value) : "",
                 endPosition.HasValue ? string.Format(" AND rn <= {0}", endPosition.Value) : "");
             return Repository.Database.SqlQuery<T>(wrapSql, paras.ToArray()).ToList();
@@ -91,12 +95,13 @@ namespace EVMETOR.ESHOP5.Application.Core
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);
             }
             string sumSql = GetSumSqlString();
+            List<SqlParameter> paras = GetParams(conditions, null);
             string wrapSql = string.Format("WITH det AS({0}) SELECT COUNT(1) AS total {1} FROM det WHERE 1=1 {2}",
                 sql,
                 !string.IsNullOrEmpty(sumSql) ? "," + sumSql : "",
-                GetFilter(conditions));
+                GetFilter(GetFilterCondition(conditions), paras));
             SqlCommand cmd = new SqlCommand(wrapSql, Repository.Database.Connection as SqlConnection);
-            cmd.Parameters.AddRange(GetParams(conditions, null).ToArray());
+            cmd.Parameters.AddRange(paras.ToArray());
             cmd.CommandTimeout = 600;
             DataTable dt = new DataTable();
             new SqlDataAdapter(cmd).Fill(dt);
@@ -110,10 +115,70 @@ namespace EVMETOR.ESHOP5.Application.Core
             return result;
         }
 
-        private static string GetFilter(Dictionary<string, JToken> conditions)
+        private static string GetFilterCondition(Dictionary<string, JToken> conditions)
         {
-            string filter = conditions.ContainsKey("filter") ? conditions["filter"].ToObject<string>() : string.Empty;
-            return !string.IsNullOrEmpty(filter) ? string.Format("AND {0}", filter) : "";
+            return conditions.ContainsKey("filter") ? conditions["filter"].ToObject<string>() : string.Empty;
+        }
+
+        private static readonly string[] FilterWords = { "AND", "OR", "NOT", "LIKE", "IS", "NULL", "IN", "BETWEEN" };
+
+        private static readonly string[] FilterSigns = { "=", "<>", "!=", "<", ">", "<=", ">=", "(", ")", ",", "-" };
+
+        /// <summary>
+        /// The client's filter as " AND ..." on the rows, empty when there is none. Its terms compare
+        /// columns of the rows with 'text' or N'text' (quotes doubled inside), numbers or other
+        /// columns, joined by AND, OR, NOT and brackets; each text goes into parameters as a value.
+        /// Any other word or sign is refused.
+        /// </summary>
+        protected string GetFilter(string filter, List<SqlParameter> parameters)
+        {
+            if (string.IsNullOrEmpty(filter))
+            {
+                return "";
+            }
+            StringBuilder sql = new StringBuilder("AND");
+            foreach (Match token in Regex.Matches(filter, @"N?'((?:[^']|'')*)'|\d+(?:\.\d+)?|\w+|<>|!=|<=|>=|\S"))
+            {
+                string text = token.Value;
+                if (token.Groups[1].Success)
+                {
+                    text = "@filter" + parameters.Count;
+                    parameters.Add(new SqlParameter(text, token.Groups[1].Value.Replace("''", "'")));
+                }
+                else if (char.IsLetter(text[0]) || text[0] == '_')
+                {
+                    if (!FilterWords.Contains(text.ToUpper()))
+                    {
+                        CheckColumn(text);
+                    }
+                }
+                else if (!char.IsDigit(text[0]) && !FilterSigns.Contains(text))
+                {
+                    throw new ArgumentException("查询条件无效：" + text);
+                }
+                sql.Append(" ").Append(text);
+            }
+            return sql.ToString();
+        }
+
+        /// <summary>
+        /// The client's sort, a comma list of columns of the rows; any other text is refused.
+        /// </summary>
+        protected string CheckSort(string sort)
+        {
+            foreach (string column in sort.Split(','))
+            {
+                CheckColumn(column.Trim());
+            }
+            return sort;
+        }
+
+        private static void CheckColumn(string column)
+        {
+            if (typeof(T).GetProperty(column, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase) == null)
+            {
+                throw new ArgumentException("查询条件无效：" + column);
+            }
         }
 
         /// <summary>

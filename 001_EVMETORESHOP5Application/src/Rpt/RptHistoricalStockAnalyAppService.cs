@@ -359,14 +359,14 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             string realSort = defaultSort;
             if (!string.IsNullOrEmpty(sort))
             {
-                realSort = sort;
+                realSort = CheckSort(sort);
             }
             string sql = string.Format(@"{0}; WITH det AS({1}), ret AS (SELECT ROW_NUMBER() OVER(ORDER BY {2} {3}) AS rn, * FROM det WHERE 1=1 {4} ) SELECT * FROM ret WHERE 1=1  {5} {6}",
                 spSqlString,
                 sqlString,
                 realSort,
                 !string.IsNullOrEmpty(sort) ? asc ? "ASC" : "DESC" : "",
-                !string.IsNullOrEmpty(filter) ? string.Format("AND {0}", filter) : "",
+                GetFilter(filter, parms),
                 beginPosition.HasValue ? string.Format(" AND rn >= {0}", beginPosition.Value) : "",
                 endPosition.HasValue ? string.Format(" AND rn <= {0}", endPosition.Value) : ""
                 );
@@ -404,7 +404,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                 sqlString,
                 innerSqlString,
                 !string.IsNullOrEmpty(sumColumm) ? "," + sumColumm : "",
-                !string.IsNullOrEmpty(filter) ? string.Format("AND {0}", filter) : ""
+                GetFilter(filter, parms)
                 );
 
             SqlCommand cmd = new SqlCommand(sql, Repository.Database.Connection as SqlConnection);
@@ -412,7 +412,15 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             cmd.CommandTimeout = 600;
             DataTable dt = new DataTable();
             SqlDataAdapter da = new SqlDataAdapter(cmd);
-            da.Fill(dt);
+            try
+            {
+                da.Fill(dt);
+            }
+            finally
+            {
+                da.Dispose();
+                cmd.Dispose();
+            }
             if (dt != null && dt.Rows.Count > 0)
             {
                 DataRow row = dt.Rows[0];

@@ -21,14 +21,14 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             // rather than a divide error.
             string sql = @"select a.branch_no,c.branch_name,a.main_sup,b.sup_name,a.oper_date,
                 sum(a.init_qty) as init_qty,
-                sum(case d.trans_no when 'PI' then d.sheet_amt else 0 end) as pi_amt,
-                sum(case d.trans_no when 'RO' then d.sheet_amt else 0 end) as ro_amt,
+                sum(isnull(d.pi_amt,0)) as pi_amt,
+                sum(isnull(d.ro_amt,0)) as ro_amt,
                 sum(a.pos_qty * a.cost_price) as pos_cost, 
                 sum(pos_amt) as pos_amt, 
                 case sum(pos_amt) when 0 then 0 else (sum(pos_amt) - sum(a.pos_qty * a.cost_price)) / sum(pos_amt) end as pos_profit
                 from t_da_jxc_daysum a left join t_bd_supcust_info b on a.main_sup = b.supcust_no and b.supcust_flag = 'S'
                 left join t_bd_branch_info c on a.branch_no = c.branch_no
-                left join (select item_no, LEFT(branch_no,4) as branch_no,supcust_no,CONVERT(varchar(10),oper_date,121) as oper_date,trans_no,sum(sheet_amt) as sheet_amt from t_im_flow where trans_no in ('PI','RO') group by item_no, LEFT(branch_no,4),supcust_no,CONVERT(varchar(10),oper_date,121),trans_no) d on a.item_no = d.item_no and a.branch_no = d.branch_no and a.main_sup = d.supcust_no and a.oper_date = d.oper_date
+                left join (select item_no, LEFT(branch_no,4) as branch_no,supcust_no,CONVERT(varchar(10),oper_date,121) as oper_date,sum(case trans_no when 'PI' then sheet_amt else 0 end) as pi_amt,sum(case trans_no when 'RO' then sheet_amt else 0 end) as ro_amt from t_im_flow where trans_no in ('PI','RO') group by item_no, LEFT(branch_no,4),supcust_no,CONVERT(varchar(10),oper_date,121)) d on a.item_no = d.item_no and a.branch_no = d.branch_no and a.main_sup = d.supcust_no and a.oper_date = d.oper_date
                 {0}
                 group by a.branch_no,c.branch_name,a.main_sup,b.sup_name,a.oper_date";
 

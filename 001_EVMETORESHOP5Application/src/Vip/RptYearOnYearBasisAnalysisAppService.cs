@@ -113,7 +113,7 @@ left join lastyear as l on a.branch_no = l.branch_no ");
 
             StringBuilder subSql = new StringBuilder();
             StringBuilder areaSql = new StringBuilder();
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>()?.Trim()))
             {
                 subSql.Append(" AND a.branch_no LIKE @branch_no");
             }
@@ -160,6 +160,10 @@ from #__RptYearOnYearBasisAnalysis as a ";
                 }
                 paras.Add(new SqlParameter("@dtYearBeginParam", beginDate2));
             }
+            else
+            {
+                paras.Add(new SqlParameter("@dtYearBeginParam", new DateTime(1900, 1, 1, 0, 0, 0)));
+            }
             if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
             {
                 DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
@@ -177,7 +181,11 @@ from #__RptYearOnYearBasisAnalysis as a ";
                 }
                 paras.Add(new SqlParameter("@dtYearEndParam", endDate2));
             }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            else
+            {
+                paras.Add(new SqlParameter("@dtYearEndParam", new DateTime(9999, 1, 1, 0, 0, 0)));
+            }
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>()?.Trim()))
             {
                 paras.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
             }
@@ -215,14 +223,14 @@ from #__RptYearOnYearBasisAnalysis as a ";
             string sortStr = defaultSort;
             if (!string.IsNullOrEmpty(sort))
             {
-                sortStr = sort;
+                sortStr = CheckSort(sort);
             }
             var wrapSql = string.Format("set ARITHABORT ON; {0}; WITH det AS({1}), ret AS (SELECT ROW_NUMBER() OVER(ORDER BY {2} {3}) AS rn, * FROM det WHERE 1=1 {4} ) SELECT * FROM ret WHERE 1=1 {5} {6} ; set ARITHABORT OFF ",
                                             sqlPre,
                                             sql,
                                             sortStr,
                                             !string.IsNullOrEmpty(sort) ? (asc == true ? "ASC" : "DESC") : "",
-                                            !string.IsNullOrEmpty(filter) ? string.Format("AND {0}", filter) : "",
+                                            GetFilter(filter, paras),
                                             beginPosition.HasValue ? string.Format(" AND rn >= {0}", beginPosition.Value) : "",
                                             endPosition.HasValue ? string.Format(" AND rn <= {0}", endPosition.Value) : ""
                                             );
@@ -296,7 +304,7 @@ from #__RptYearOnYearBasisAnalysis as a ";
                                            sqlPre,
                                            sql,
                                            !string.IsNullOrEmpty(sumSql) ? ("," + sumSql) : "",
-                                           !string.IsNullOrEmpty(filter) ? string.Format("AND {0}", filter) : ""
+                                           GetFilter(filter, paras)
                                            );
 
             SqlConnection conn = new SqlConnection(this.Repository.Database.Connection.ConnectionString);
@@ -328,6 +336,7 @@ from #__RptYearOnYearBasisAnalysis as a ";
                 {
                     transaction.Dispose();
                 }
+                conn.Dispose();
             }
         }
         #endregion
