@@ -30,5 +30,13 @@ VALUES ('7001', N'甲店', '77', '0', '0000', '0', '7001'), ('700101', N'甲店�
             Assert.Equal("7003", rows.Single().id);
             Assert.Equal(3, total);
         }
+
+        [Fact]
+        public void QueryBranches_for_reports_of_a_branch_login_keeps_the_text_filter_and_open_branches()
+        {
+            int total;
+            var rows = new CommonAppService().QueryBranches("7001", "0", false, "", "", "", "", "700", null, null, out total, "1001", "0", "1");
+            Assert.Equal(new[] { "7001", "7003" }, rows.Select(r => r.id).OrderBy(x => x).ToArray());
+        }
     }
 }

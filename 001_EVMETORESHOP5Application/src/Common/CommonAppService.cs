@@ -82,9 +82,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                     {
                         //如果是正常门店单位，则增加报表查询的功能，可以看整个jvp的
                         var lb = new { branch_header = Repository.t_bd_branch_info.Where(b => b.branch_no == loginBranchNo.Trim()).Select(b => b.branch_header) };
-                        // This replaces objs from the full table, so the text and class filters
-                        // applied above do not reach report queries.
-                        objs = Repository.t_bd_branch_info.Where(e => lb.branch_header.Contains(e.branch_header.Substring(0, 4)) || lb.branch_header.Contains(e.branch_no.Substring(0, 4)));
+                        objs = objs.Where(e => lb.branch_header.Contains(e.branch_header.Substring(0, 4)) || lb.branch_header.Contains(e.branch_no.Substring(0, 4)));
                     }
                 }
                 else //总店权限
