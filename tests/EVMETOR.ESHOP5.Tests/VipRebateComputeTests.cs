@@ -16,7 +16,7 @@ namespace EVMETOR.ESHOP5.Tests
             // ranges are categories: V6I4's brand V6B, a range code, doesn't bring it in.
             Db.Exec(@"IF NOT EXISTS (SELECT 1 FROM t_vip_rebate_system_set WHERE sys_var_id = 'sale_vip_rebate' AND branch_no = '0000')
     INSERT INTO t_vip_rebate_system_set (sys_var_id, branch_no, oper_date) VALUES ('sale_vip_rebate', '0000', '2020-01-01')
-INSERT INTO t_bd_branch_info (branch_no, branch_name) VALUES ('V611', N'V6算'), ('V621', N'V6甲'), ('V622', N'V6乙'), ('V631', N'V6返')
+INSERT INTO t_bd_branch_info (branch_no, branch_name) VALUES ('V611', N'V6算'), ('V621', N'V6甲'), ('V622', N'V6 East Mall'), ('V631', N'V6返')
 INSERT INTO t_sys_operator (oper_id, branch_no) VALUES ('V6OP', 'V621')
 INSERT INTO t_rm_vip_info (card_id, vip_name, vip_type, rebate_balance) VALUES ('V6M1', N'甲', 'V6L1', NULL), ('V6M2', N'乙', 'V6L2', 1), ('V6M3', N'丙', 'V6L3', NULL)
 INSERT INTO t_rm_vip_acclist (branch_no, flow_no, oper_type, ope_date, oper_des, card_id) VALUES
@@ -53,6 +53,7 @@ INSERT INTO t_vip_rebate_plan_exclude (plan_no, item_no) VALUES ('V6PA', 'V6I3')
             Assert.Equal(new object[] { "V622", 2, Db.Query("SELECT flow_id FROM t_rm_vip_acclist WHERE flow_no = 'V6F03'").Rows[0][0] }, new object[] { first.branch_no, first.num, first.flow_id });
             Assert.Equal("V621", _srv.GetBranchList("1001", "0000", "V62", 2, 1, "", "0", false, ref count).Single().branch_no);
             Assert.Equal("V621", _srv.GetBranchList("V6OP", "V621", "V62", 1, 9, "", "0", false, ref count).Single().branch_no);
+            Assert.Equal("V622", _srv.GetBranchList("1001", "0000", "V6 East", 1, 9, "", "0", false, ref count).Single().branch_no);
         }
 
         [Fact]

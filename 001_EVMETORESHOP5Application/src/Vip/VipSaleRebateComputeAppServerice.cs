@@ -17,10 +17,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
     {
         public List<RebateComputeBranchDTO> GetBranchList(string currentOperId, string CurrentBranchNo, string branchNo, int page_index, int page_size, string currentAreaNo, string currentBranchTradeType, bool isAreaLogin, ref int count)
         {
-            // The branch filter is a prefix match, and VarChar(6) cuts the value, "%" included, to
-            // 6 characters. Page 2 of size 20 gives rows 21 to 40.
+            // The branch filter is a prefix match on the number or the name. Page 2 of size 20 gives
+            // rows 21 to 40.
             SqlParameter[] param = new SqlParameter[]{
-                new SqlParameter("@branchNo", SqlDbType.VarChar,6){Value=branchNo+"%"},
+                new SqlParameter("@branchNo", SqlDbType.VarChar){Value=branchNo+"%"},
                 new SqlParameter("@start_number", SqlDbType.Int){Value = (page_index- 1) * page_size +1},
                 new SqlParameter("@end_number", SqlDbType.Int){Value = page_index * page_size },
             };
@@ -99,7 +99,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
         public List<RebateComputeBranchDTO> GetBranchRebateList(string currentOperId, string CurrentBranchNo, string branchNo, int page_index, int page_size, string currentAreaNo, string currentBranchTradeType, bool isAreaLogin, ref int count)
         {
             SqlParameter[] param = new SqlParameter[]{
-                new SqlParameter("@branchNo", SqlDbType.VarChar,6){Value=branchNo+"%"},
+                new SqlParameter("@branchNo", SqlDbType.VarChar){Value=branchNo+"%"},
                 new SqlParameter("@start_number", SqlDbType.Int){Value = (page_index- 1) * page_size +1},
                 new SqlParameter("@end_number", SqlDbType.Int){Value = page_index * page_size },
             };
