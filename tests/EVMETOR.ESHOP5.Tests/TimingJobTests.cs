@@ -18,17 +18,18 @@ namespace EVMETOR.ESHOP5.Tests
         }
 
         [Fact]
-        public void CleanerJob_deletes_files_older_than_their_folders_limit_and_empty_subfolders()
+        public void CleanerJob_deletes_files_older_than_their_folders_limit_also_in_nested_folders_and_empty_subfolders()
         {
             // The job's own paths: on Linux single folders whose names hold backslashes (and, as this
             // runner's BaseDirectory lacks the trailing separator, beside the output folder).
             string log = AppDomain.CurrentDomain.BaseDirectory + "log\\", zip = AppDomain.CurrentDomain.BaseDirectory + "webservice\\zip\\";
             string old = NewFile(log, "v6old.log", 5, 61), young = NewFile(log, "v6young.log", 5, 10);
             string nested = NewFile(Path.Combine(log, "v6sub"), "v6young.log", 5, 10), zipped = NewFile(zip, "v6young.zip", 0, 10);
+            string deep = NewFile(Path.Combine(log, "v6tree", "v6deep"), "v6old.log", 5, 61);
             Directory.CreateDirectory(Path.Combine(log, "v6empty"));
             new CleanerJob().Execute(null);
-            Assert.Equal(new[] { false, true, true, false, false },
-                new[] { File.Exists(old), File.Exists(young), File.Exists(nested), Directory.Exists(Path.Combine(log, "v6empty")), File.Exists(zipped) });
+            Assert.Equal(new[] { false, true, true, false, false, false },
+                new[] { File.Exists(old), File.Exists(young), File.Exists(nested), Directory.Exists(Path.Combine(log, "v6empty")), File.Exists(zipped), File.Exists(deep) });
         }
 
         [Fact]

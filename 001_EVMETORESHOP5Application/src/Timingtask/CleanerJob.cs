@@ -87,9 +87,9 @@ namespace EVMETOR.ESHOP5.Application.Timingtask
             }
             foreach (DirectoryInfo subFolder in directoryInfo.GetDirectories())
             {
-                // EnumerateFiles looks only at files directly in the subfolder, not at files in
-                // nested folders.
-                if ((deleteSubFolder != null && (bool)deleteSubFolder) && !subFolder.EnumerateFiles().Any())
+                // Only a subfolder that holds neither files nor folders is deleted; any other is
+                // descended into.
+                if ((deleteSubFolder != null && (bool)deleteSubFolder) && !subFolder.EnumerateFileSystemInfos().Any())
                 {
                     subFolder.Delete();
                 }
