@@ -135,18 +135,19 @@ VALUES ('Q501', 'Q5I1', N'采购入库', '2021-03-05 10:00', 10, 100, NULL, NULL
         }
 
         [Fact]
-        public void End_date_of_today_stops_at_the_snapshot_and_a_past_one_at_23_59_59()
+        public void Begin_date_keeps_its_first_instant_and_end_date_of_today_stops_at_the_snapshot_and_a_past_one_keeps_its_whole_day()
         {
             DateTime y = DateTime.Today.AddDays(-1);
-            Old("INSERT INTO t_rm_payflow (branch_no, flow_no, oper_date, pay_amount) VALUES ('Q509', 'D', @d, 1), ('Q509', 'A', @a, 1), ('Q509', 'B', @b, 1), ('Q509', 'C', @c, 1)",
-                new SqlParameter("@d", y), new SqlParameter("@a", y.AddSeconds(86398)), new SqlParameter("@b", y.AddSeconds(86399)), new SqlParameter("@c", DateTime.Today.AddSeconds(86398)));
+            Old("INSERT INTO t_rm_payflow (branch_no, flow_no, oper_date, pay_amount) VALUES ('Q509', 'D', @d, 1), ('Q509', 'A', @a, 1), ('Q509', 'B', @b, 1), ('Q509', 'C', @c, 1), ('Q509', 'X', @x, 1)",
+                new SqlParameter("@d", y), new SqlParameter("@a", y.AddSeconds(86398)), new SqlParameter("@b", y.AddSeconds(86399.5)), new SqlParameter("@c", DateTime.Today.AddSeconds(86398)),
+                new SqlParameter("@x", y.AddSeconds(-1)));
             Ledger(Pay);
             var svc = new RptPayFlowQueryAppService();
             string from = y.ToString("yyyy-MM-dd"), today = DateTime.Today.ToString("yyyy-MM-dd");
             Func<string, string> flows = end => string.Join(",", Q(svc, "branch_no", "Q509", "beginDate", from, "endDate", end).Select(r => r.flow_no));
-            Assert.Equal("A", flows(from));
-            Assert.Equal("C,B,A", flows(today));
-            Assert.Equal(2, Sum(svc, "branch_no", "Q509", "beginDate", from, "endDate", today).total);
+            Assert.Equal("B,A,D", flows(from));
+            Assert.Equal("C,B,A,D", flows(today));
+            Assert.Equal(3, Sum(svc, "branch_no", "Q509", "beginDate", from, "endDate", today).total);
         }
 
         [Fact]

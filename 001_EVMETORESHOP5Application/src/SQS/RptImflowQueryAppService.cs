@@ -40,9 +40,8 @@ namespace EVMETOR.ESHOP5.Application.SQS
             // which adds no parameter in that case.
             if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
             {
-                // Both date bounds are strict, so a row stamped exactly on a bound value is
-                // excluded.
-                sb.Append(" and oper_date>@beginDate");
+                // The begin bound is inclusive and the end bound strict.
+                sb.Append(" and oper_date>=@beginDate");
             }
             if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
             {
@@ -74,12 +73,12 @@ namespace EVMETOR.ESHOP5.Application.SQS
                 var result = DataTableToDTO(_dt);
                 return result;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 // Any failure here, whether in connecting, running the SQL or mapping columns,
-                // reaches the caller only as this prompt to finish the old-ledger configuration.
-                // The original exception is not passed on.
-                throw new Exception("请在旧账薄--旧账薄配置 中完成配置再做查询");
+                // reaches the caller as this prompt to finish the old-ledger configuration, with
+                // the original exception as its inner exception.
+                throw new Exception("请在旧账薄--旧账薄配置 中完成配置再做查询", ex);
             }
         }
         /// <summary>
@@ -310,10 +309,9 @@ namespace EVMETOR.ESHOP5.Application.SQS
                     }
                     else
                     {
-                        // Extends a date to the last second of its day. A date-only value D
-                        // becomes D 23:59:59, and with the strict < bound this keeps everything up
-                        // to D 23:59:58.
-                        _etime = endTime.Value.AddDays(1).AddSeconds(-1);
+                        // Extends a date to the end of its day. A date-only value D becomes the
+                        // next midnight, and with the strict < bound this keeps the whole of D.
+                        _etime = endTime.Value.AddDays(1);
                     }
                 }
 

@@ -23,7 +23,7 @@ namespace EVMETOR.ESHOP5.Application.SQS
             StringBuilder where = new StringBuilder();
             if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
             {
-                where.Append(" and oper_date>@beginDate");
+                where.Append(" and oper_date>=@beginDate");
             }
             if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
             {
@@ -68,12 +68,12 @@ namespace EVMETOR.ESHOP5.Application.SQS
                 var dt = this.GetViewData(sql, this.GetParams(conditions, time));
                 return this.DataTableToDTO(dt);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 // Any failure, whether from the connection, the SQL or the row mapping, is
-                // replaced by a single message telling the user to finish the legacy ledger
-                // configuration. The original exception is not kept.
-                throw new Exception("请在旧账薄--旧账薄配置 中完成配置再做查询");
+                // shown as a single message telling the user to finish the legacy ledger
+                // configuration, with the original exception as its inner exception.
+                throw new Exception("请在旧账薄--旧账薄配置 中完成配置再做查询", ex);
             }
         }
 
@@ -343,8 +343,8 @@ namespace EVMETOR.ESHOP5.Application.SQS
             {
                 DateTime? date = conditions["beginDate"].ToObject<DateTime?>();
                 // If beginDate is present but does not parse to a value, the lower bound falls
-                // back to 1900-01-01. The filter uses a strict greater-than, so a row stamped
-                // exactly at the begin instant is excluded.
+                // back to 1900-01-01. The filter uses greater-or-equal, so a row stamped
+                // exactly at the begin instant is included.
                 DateTime nnd = new DateTime(1900, 1, 1, 0, 0, 0);
                 if (date.HasValue) nnd = date.Value;
                 paras.Add(new SqlParameter("@beginDate", nnd));
@@ -368,11 +368,10 @@ namespace EVMETOR.ESHOP5.Application.SQS
                     else if (date.HasValue)
                     {
 
-                        // For a past end date the bound becomes 23:59:59 of that day. For example,
-                        // 2020-03-05 becomes 2020-03-05 23:59:59. Since the filter is
-                        // oper_date<@endDate, rows stamped in the final second's fraction after
-                        // 23:59:59 are not included.
-                        now = date.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
+                        // For a past end date the bound becomes the start of the next day. For
+                        // example, 2020-03-05 becomes 2020-03-06 00:00:00, so with
+                        // oper_date<@endDate the whole of 2020-03-05 is included.
+                        now = date.Value.AddDays(1);
                     }
 
                 }

@@ -24,8 +24,8 @@ namespace EVMETOR.ESHOP5.Application.SQS
             // always match one for one.
             if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
             {
-                // Both date bounds are strict, so a row stamped exactly on a bound is left out.
-                innerSql.Append(@" and oper_date>@beginDate");
+                // The begin bound is inclusive and the end bound strict.
+                innerSql.Append(@" and oper_date>=@beginDate");
             }
             if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
             {
@@ -69,11 +69,11 @@ namespace EVMETOR.ESHOP5.Application.SQS
                 DataTable dt = GetViewData(sqlString, GetParams(conditions, time));
                 return DataTableToDTO(dt);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 // Any failure, including a bad setting, a refused connection or a timeout, is
-                // replaced by this one message and the original exception is lost.
-                throw new Exception("请在旧账薄--旧账薄配置 中完成配置再做查询");
+                // shown as this one message, with the original exception as its inner exception.
+                throw new Exception("请在旧账薄--旧账薄配置 中完成配置再做查询", ex);
             }
             
         }
@@ -313,9 +313,8 @@ namespace EVMETOR.ESHOP5.Application.SQS
                     else
                     {
                         // Otherwise the whole end day counts: an end date of 2020-03-05 becomes
-                        // 2020-03-05 23:59:59. With the strict "<" rows at exactly 23:59:59 and
-                        // fractions of that last second are left out.
-                        realEndDate = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
+                        // 2020-03-06 00:00:00, which the strict "<" leaves out.
+                        realEndDate = endDate.Value.AddDays(1);
                     }
                 }
 

@@ -29,9 +29,7 @@ namespace EVMETOR.ESHOP5.Application.SQS
             // and the query fails.
             if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(((string)conditions["beginDate"].ToObject<string>()).Trim()))
             {
-                // The strict ">" leaves out a row stamped exactly at the begin time, such as
-                // midnight of the begin date.
-                sqlWhere.Append(" and oper_date>@beginDate");
+                sqlWhere.Append(" and oper_date>=@beginDate");
             }
             if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(((string)conditions["endDate"].ToObject<string>()).Trim()))
             {
@@ -66,11 +64,11 @@ namespace EVMETOR.ESHOP5.Application.SQS
 
                 return DataTableToDTO(dt);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                  // Any failure, bad SQL or a wrong parameter included, is shown to the user as a
-                 // configuration message, and the original exception is not kept.
-                 throw new Exception("请在旧账薄--旧账薄配置 中完成配置再做查询");
+                 // configuration message; the original exception is kept as its inner exception.
+                 throw new Exception("请在旧账薄--旧账薄配置 中完成配置再做查询", ex);
 
             }
 
@@ -236,7 +234,7 @@ namespace EVMETOR.ESHOP5.Application.SQS
                     if (DateTime.Compare((DateTime)endDate, DateTime.Now.Date) >= 0 && time!=null)
                         endTime = (DateTime)time;
                     else
-                        endTime = ((DateTime)endDate).AddHours(23).AddMinutes(59).AddSeconds(59);
+                        endTime = ((DateTime)endDate).AddDays(1);
 
                 }
                 sqlParams.Add(new SqlParameter("@endDate", endTime));
