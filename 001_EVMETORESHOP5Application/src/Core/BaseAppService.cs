@@ -97,13 +97,13 @@ namespace EVMETOR.ESHOP5.Application.Core
         }
 
         /// <summary>
-        /// Writes the rows to a new file {name}_{time} under ~/ExportFiles (.xlsx from 65535 rows,
+        /// Writes the rows to a new file {name}_{time}_{id} under ~/ExportFiles (.xlsx from 65535 rows,
         /// else .xls) and returns its path relative to the site root. Needs a live HttpContext.
         /// </summary>
         protected static string WriteExportFile(List<object> rows, List<ExcelColumn> columns, Dictionary<string, ExcelColumnFormatter> formatters, Dictionary<string, string> styles, string name)
         {
             bool is2007 = rows.Count >= 65535;
-            string fileName = string.Format("{0}_{1}.{2}", name, DateTime.Now.ToString("yyyy-MM-dd_HHmmss"), is2007 ? "xlsx" : "xls");
+            string fileName = string.Format("{0}_{1}_{2}.{3}", name, DateTime.Now.ToString("yyyy-MM-dd_HHmmss"), Guid.NewGuid().ToString("N"), is2007 ? "xlsx" : "xls");
             string serverExportPath = HttpContext.Current.Server.MapPath("~/ExportFiles");
             Directory.CreateDirectory(serverExportPath);
             string path = Path.GetFullPath(Path.Combine(serverExportPath, fileName));

@@ -139,10 +139,10 @@ namespace EVMETOR.ESHOP5.Application.Pur
             }
             catch (Exception e)
             {
-                // Failures are not thrown. The message is returned in err, so a non-empty err can
-                // be either an error text or a list of sheets.
+                // Failures are logged and thrown on, so a non-empty err is always a list of sheets.
                 err = e.Message;
                 Logger.Error(e);
+                throw;
             }
         }
 

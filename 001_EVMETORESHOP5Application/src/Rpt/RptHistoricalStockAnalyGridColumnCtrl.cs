@@ -619,12 +619,11 @@ namespace EVMETOR.ESHOP5.Application.Rpt {
                 operId = ""
             };
 
-            // A column is added only when the configured name contains both "1" and "/". Its title
+            // A column is added only when the configured name starts with the flag "1/". Its title
             // becomes everything after the first "/". For example, "1/颜色" gives the title "颜色".
             // With several slashes, as in "1/a/b", the title is "a/b". A name ending in "/" gives
-            // an empty title. This test checks that "1" appears anywhere in the string, not that
-            // the string starts with "1", so "0/款式1" also passes and gets the title "款式1".
-            if (ProCode1Name.Contains("1") && ProCode1Name.Contains("/")) {
+            // an empty title. A disabled attribute such as "0/款式1" adds no column.
+            if (ProCode1Name.StartsWith("1/")) {
                 int Index1 = ProCode1Name.IndexOf("/");
                 // IndexOf finds the first "/". The substring length, Length - Index1 - 1, runs to
                 // the end of the string. For "1/颜色" (length 4, "/" at 1), that is Substring(2, 2).
@@ -634,85 +633,85 @@ namespace EVMETOR.ESHOP5.Application.Rpt {
                 pro_code_name1.title = proCodeName1;
                 cols.Add(pro_code_name1);
             }
-            if (ProCode2Name.Contains("1") && ProCode2Name.Contains("/")) {
+            if (ProCode2Name.StartsWith("1/")) {
                 int Index2 = ProCode2Name.IndexOf("/");
                 string proCodeName2 = ProCode2Name.Substring(Index2 + 1, ProCode2Name.Length - Index2 - 1);
                 pro_code_name2.title = proCodeName2;
                 cols.Add(pro_code_name2);
             }
-            if (ProCode3Name.Contains("1") && ProCode3Name.Contains("/")) {
+            if (ProCode3Name.StartsWith("1/")) {
                 int Index3 = ProCode3Name.IndexOf("/");
                 string proCodeName3 = ProCode3Name.Substring(Index3 + 1, ProCode3Name.Length - Index3 - 1);
                 pro_code_name3.title = proCodeName3;
                 cols.Add(pro_code_name3);
             }
-            if (ProCode4Name.Contains("1") && ProCode4Name.Contains("/")) {
+            if (ProCode4Name.StartsWith("1/")) {
                 int Index4 = ProCode4Name.IndexOf("/");
                 string proCodeName4 = ProCode4Name.Substring(Index4 + 1, ProCode4Name.Length - Index4 - 1);
                 pro_code_name4.title = proCodeName4;
                 cols.Add(pro_code_name4);
             }
-            if (ProCode5Name.Contains("1") && ProCode5Name.Contains("/")) {
+            if (ProCode5Name.StartsWith("1/")) {
                 int Index5 = ProCode5Name.IndexOf("/");
                 string proCodeName5 = ProCode5Name.Substring(Index5 + 1, ProCode5Name.Length - Index5 - 1);
                 pro_code_name5.title = proCodeName5;
                 cols.Add(pro_code_name5);
             }
-            if (ProCode6Name.Contains("1") && ProCode6Name.Contains("/")) {
+            if (ProCode6Name.StartsWith("1/")) {
                 int Index6 = ProCode6Name.IndexOf("/");
                 string proCodeName6 = ProCode6Name.Substring(Index6 + 1, ProCode6Name.Length - Index6 - 1);
                 pro_code_name6.title = proCodeName6;
                 cols.Add(pro_code_name6);
             }
-            if (ProCode7Name.Contains("1") && ProCode7Name.Contains("/")) {
+            if (ProCode7Name.StartsWith("1/")) {
                 int Index7 = ProCode7Name.IndexOf("/");
                 string proCodeName7 = ProCode7Name.Substring(Index7 + 1, ProCode7Name.Length - Index7 - 1);
                 pro_code_name7.title = proCodeName7;
                 cols.Add(pro_code_name7);
             }
-            if (ProCode8Name.Contains("1") && ProCode8Name.Contains("/")) {
+            if (ProCode8Name.StartsWith("1/")) {
                 int Index8 = ProCode8Name.IndexOf("/");
                 string proCodeName8 = ProCode8Name.Substring(Index8 + 1, ProCode8Name.Length - Index8 - 1);
                 pro_code_name8.title = proCodeName8;
                 cols.Add(pro_code_name8);
             }
-            if (ProCode9Name.Contains("1") && ProCode9Name.Contains("/")) {
+            if (ProCode9Name.StartsWith("1/")) {
                 int Index9 = ProCode9Name.IndexOf("/");
                 string proCodeName9 = ProCode9Name.Substring(Index9 + 1, ProCode9Name.Length - Index9 - 1);
                 pro_code_name9.title = proCodeName9;
                 cols.Add(pro_code_name9);
             }
-            if (ProCode10Name.Contains("1") && ProCode10Name.Contains("/")) {
+            if (ProCode10Name.StartsWith("1/")) {
                 int Index10 = ProCode10Name.IndexOf("/");
                 string proCodeName10 = ProCode10Name.Substring(Index10 + 1, ProCode10Name.Length - Index10 - 1);
                 pro_code_name10.title = proCodeName10;
                 cols.Add(pro_code_name10);
             }
-            if (ProCode11Name.Contains("1") && ProCode11Name.Contains("/")) {
+            if (ProCode11Name.StartsWith("1/")) {
                 int Index11 = ProCode11Name.IndexOf("/");
                 string proCodeName11 = ProCode11Name.Substring(Index11 + 1, ProCode11Name.Length - Index11 - 1);
                 pro_code_name11.title = proCodeName11;
                 cols.Add(pro_code_name11);
             }
-            if (ProCode12Name.Contains("1") && ProCode12Name.Contains("/")) {
+            if (ProCode12Name.StartsWith("1/")) {
                 int Index12 = ProCode12Name.IndexOf("/");
                 string proCodeName12 = ProCode12Name.Substring(Index12 + 1, ProCode12Name.Length - Index12 - 1);
                 pro_code_name12.title = proCodeName12;
                 cols.Add(pro_code_name12);
             }
-            if (ProCode13Name.Contains("1") && ProCode13Name.Contains("/")) {
+            if (ProCode13Name.StartsWith("1/")) {
                 int Index13 = ProCode13Name.IndexOf("/");
                 string proCodeName13 = ProCode13Name.Substring(Index13 + 1, ProCode13Name.Length - Index13 - 1);
                 pro_code_name13.title = proCodeName13;
                 cols.Add(pro_code_name13);
             }
-            if (ProCode14Name.Contains("1") && ProCode14Name.Contains("/")) {
+            if (ProCode14Name.StartsWith("1/")) {
                 int Index14 = ProCode14Name.IndexOf("/");
                 string proCodeName14 = ProCode14Name.Substring(Index14 + 1, ProCode14Name.Length - Index14 - 1);
                 pro_code_name14.title = proCodeName14;
                 cols.Add(pro_code_name14);
             }
-            if (ProCode15Name.Contains("1") && ProCode15Name.Contains("/")) {
+            if (ProCode15Name.StartsWith("1/")) {
                 int Index15 = ProCode15Name.IndexOf("/");
                 string proCodeName15 = ProCode15Name.Substring(Index15 + 1, ProCode15Name.Length - Index15 - 1);
                 pro_code_name15.title = proCodeName15;

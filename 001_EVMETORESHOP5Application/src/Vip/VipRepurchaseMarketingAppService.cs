@@ -51,9 +51,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
             VipRepurchaseMarketingDetailDTO dto = base.QueryEntity(lstWhere);
             if (!String.IsNullOrEmpty(dto.branch_list)) {
                 // Stored branches are separated by "|" and shown with ";", with empty entries
-                // dropped; "|A01||A02|" becomes "A01;A02". Aggregate is only reached when at least
-                // one non-empty branch remains.
-                var branches = dto.branch_list.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries).Select(x => x).Aggregate((x, y) => x + ";" + y);
+                // dropped; "|A01||A02|" becomes "A01;A02", and "||" an empty list.
+                var branches = dto.branch_list.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries).Select(x => x).DefaultIfEmpty(string.Empty).Aggregate((x, y) => x + ";" + y);
                 dto.branch_list = branches;
             }
             return dto;
@@ -367,10 +366,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 fileType = "xlsx";
             }
-            // Names carry a timestamp down to the second, for example
-            // report_2024-01-31_235959.xls; two exports of the same report within one second get
-            // the same name.
-            fileName += String.Format("{0}_{1}." + fileType, reportName, DateTime.Now.ToString("yyyy-MM-dd_HHmmss"));
+            // Names carry a timestamp down to the second and a unique id, for example
+            // report_2024-01-31_235959_<id>.xls, so two exports of the same report within one
+            // second get names of their own.
+            fileName += String.Format("{0}_{1}_{2}." + fileType, reportName, DateTime.Now.ToString("yyyy-MM-dd_HHmmss"), Guid.NewGuid().ToString("N"));
             return fileName;
         }
 

@@ -496,9 +496,9 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 extension = "xlsx";
             }
-            // Timestamp to the second, e.g. "report_2024-03-31_142501.xls". Two exports of the
-            // same report in one second get the same name.
-            fileName = fileName + string.Format("{0}_{1}.{2}", reportName, DateTime.Now.ToString("yyyy-MM-dd_HHmmss"), extension);
+            // Timestamp to the second and a unique id, e.g. "report_2024-03-31_142501_<id>.xls", so
+            // two exports of the same report in one second get names of their own.
+            fileName = fileName + string.Format("{0}_{1}_{2}.{3}", reportName, DateTime.Now.ToString("yyyy-MM-dd_HHmmss"), Guid.NewGuid().ToString("N"), extension);
             return fileName;
         }
 
