@@ -6,6 +6,7 @@ using EVMETOR.ISHOP4.BLL;
 using EVMETOR.ISHOP4.WEBSERVICE;
 using JalviNo.eShop.PosModel.common;
 using System.Configuration;
+using System.Data.SqlClient;
 
 namespace EVMETOR.ESHOP5.PosApi
 {
@@ -26,10 +27,16 @@ namespace EVMETOR.ESHOP5.PosApi
             return bll.GetSystemValue(systemId, strSystemValue);
         }
 
+        /// <summary>
+        /// The database connection without its credentials, which no unauthenticated caller gets.
+        /// </summary>
         [HttpPost]
         public string GetConnection()
         {
-            return ConfigurationManager.ConnectionStrings["issESHOP5"].ConnectionString;
+            SqlConnectionStringBuilder connection = new SqlConnectionStringBuilder(ConfigurationManager.ConnectionStrings["issESHOP5"].ConnectionString);
+            connection.Remove("User ID");
+            connection.Remove("Password");
+            return connection.ConnectionString;
         }
 
     }

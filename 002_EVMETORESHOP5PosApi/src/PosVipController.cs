@@ -142,6 +142,10 @@ namespace EVMETOR.ESHOP5.PosApi
         public decimal GetVipCurConsumeAcc(bool isStore)
         {
             TwoDataTableDto model = this.GetPostData<TwoDataTableDto>();
+            if (model == null)
+            {
+                return 0;
+            }
             return bll.GetVipCurConsumeAcc(model.dataTableOne,model.dataTableTwo,isStore);
         }
 

@@ -111,6 +111,7 @@ INSERT INTO t_sys_operator (oper_id, branch_no, oper_name, role_id) VALUES ('P8O
             Assert.Equal("yyyy-MM-dd", Call<string>("POS/GetDBSystemValue?systemId=date_format&strSystemValue=x"));
             Assert.Equal("x", Call<string>("POS/GetDBSystemValue?systemId=p8_none&strSystemValue=x"));
             Assert.Contains("Initial Catalog=eshop5", Call<string>("POS/GetConnection"));
+            Assert.DoesNotContain("Password", Call<string>("POS/GetConnection"));
             Assert.Contains("date_format", Col(Table("Tools/GetSystemData"), "sys_var_id"));
         }
 
