@@ -32,7 +32,10 @@ namespace EVMETOR.ESHOP5.WebApi.Pur
 
         public POController(POAppService appSrv)
             : base(appSrv)
-        { }
+        {
+            _poSet = new POSetting();
+            sysSet = new SysSettingService();
+        }
 
         /// <summary>
         /// 采购单服务
