@@ -125,7 +125,7 @@ namespace EVMETOR.ESHOP5.Application.Core
         private static readonly string[] FilterSigns = { "=", "<>", "!=", "<", ">", "<=", ">=", "(", ")", ",", "-" };
 
         /// <summary>
-        /// The client's filter as " AND ..." on the rows, empty when there is none. Its terms compare
+        /// The client's filter as "AND ..." on the rows, empty when there is none. Its terms compare
         /// columns of the rows with 'text' or N'text' (quotes doubled inside), numbers or other
         /// columns, joined by AND, OR, NOT and brackets; each text goes into parameters as a value.
         /// Any other word or sign is refused.
