@@ -27,9 +27,9 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
             // Only levels with saving_flag "1" are listed.
             lstWhere.Add(e => e.saving_flag == "1");
-            IQueryable<t_rm_vip_type> query2 = this.Repository.Query(lstWhere, e => e.type_id, true, pageIndex, pageSize, out total);
+            IQueryable<t_rm_vip_type> vipTypes = this.Repository.Query(lstWhere, e => e.type_id, true, pageIndex, pageSize, out total);
 
-            IQueryable<VipTypeDTO> dtoquery2 = query2.Select(e => new VipTypeDTO
+            IQueryable<VipTypeDTO> dtoQuery = vipTypes.Select(e => new VipTypeDTO
             {
                 id = e.type_id,
                 name = e.type_name.Trim(),
@@ -42,7 +42,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 List<VipTypeDTO> results = new List<VipTypeDTO>();
 
-                results.AddRange(dtoquery2.ToList());
+                results.AddRange(dtoQuery.ToList());
                 if (!string.IsNullOrEmpty(query))
                 {
                     // The option is offered when the trimmed query is part of "ALL": "a", "L",
@@ -62,7 +62,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
             else
             {
-                return dtoquery2.ToList();
+                return dtoQuery.ToList();
             }
         }
 
@@ -94,13 +94,13 @@ namespace EVMETOR.ESHOP5.Application.Vip
             lstWhere.Add(t => t.type_id.Contains(id.Trim()));
             lstWhere.Add(e => e.saving_flag == "1");
 
-            IQueryable<t_rm_vip_type> query2 = this.Repository.t_rm_vip_type.Select(o => o);
+            IQueryable<t_rm_vip_type> vipTypes = this.Repository.t_rm_vip_type.Select(o => o);
             foreach (var whereItem in lstWhere)
             {
-                query2 = query2.Where(whereItem);
+                vipTypes = vipTypes.Where(whereItem);
             }
 
-            IQueryable<VipTypeDTO> dtoquery2 = query2. OrderBy(o => o.type_id)
+            IQueryable<VipTypeDTO> dtoQuery = vipTypes. OrderBy(o => o.type_id)
                            .Select(o => new VipTypeDTO
                            {
                                id = o.type_id,
@@ -112,7 +112,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 List<VipTypeDTO> results = new List<VipTypeDTO>();
 
-                results.AddRange(dtoquery2.ToList());
+                results.AddRange(dtoQuery.ToList());
                 // Unlike QueryVipTypes, the "ALL" option is added only when the id is part of
                 // "ALL", and never for a blank id.
                 if (!string.IsNullOrEmpty(id) && "ALL".Contains(id.Trim().ToUpper()))
@@ -124,7 +124,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
             else
             {
-                return dtoquery2.ToList();
+                return dtoQuery.ToList();
             }
 
         }
@@ -139,68 +139,68 @@ namespace EVMETOR.ESHOP5.Application.Vip
             try
             {
                 var entity = CreateUpdateMaster(data);
-                var buydetailDtos = data.branchdetail;
-                List<t_vip_rebate_plan_branch> buyDetails = new List<t_vip_rebate_plan_branch>();
-                List<t_vip_rebate_plan_branch> existingBuyDetails = new List<t_vip_rebate_plan_branch>();
-                var jcdetailDtos = data.rangedetail;
-                List<t_vip_rebate_plan_range> jcDetails = new List<t_vip_rebate_plan_range>();
-                List<t_vip_rebate_plan_range> existingJcDetails = new List<t_vip_rebate_plan_range>();
-                var extdetailDtos = data.extdetail;
-                List<t_vip_rebate_plan_exclude> extDetails = new List<t_vip_rebate_plan_exclude>();
-                List<t_vip_rebate_plan_exclude> existingExtDetails = new List<t_vip_rebate_plan_exclude>();
+                var branchDtos = data.branchdetail;
+                List<t_vip_rebate_plan_branch> branchDetails = new List<t_vip_rebate_plan_branch>();
+                List<t_vip_rebate_plan_branch> existingBranchDetails = new List<t_vip_rebate_plan_branch>();
+                var rangeDtos = data.rangedetail;
+                List<t_vip_rebate_plan_range> rangeDetails = new List<t_vip_rebate_plan_range>();
+                List<t_vip_rebate_plan_range> existingRangeDetails = new List<t_vip_rebate_plan_range>();
+                var excludeDtos = data.extdetail;
+                List<t_vip_rebate_plan_exclude> excludeDetails = new List<t_vip_rebate_plan_exclude>();
+                List<t_vip_rebate_plan_exclude> existingExcludeDetails = new List<t_vip_rebate_plan_exclude>();
 
-                if (buydetailDtos != null && buydetailDtos.Count() > 0)
+                if (branchDtos != null && branchDtos.Count() > 0)
                 {
-                    buyDetails = buydetailDtos.Select(t => CreateBranchDetails(t, entity.plan_no)).ToList();
+                    branchDetails = branchDtos.Select(t => CreateBranchDetails(t, entity.plan_no)).ToList();
                 }
-                if (jcdetailDtos != null && jcdetailDtos.Count() > 0)
+                if (rangeDtos != null && rangeDtos.Count() > 0)
                 {
-                    jcDetails = jcdetailDtos.Select(t => CreateRangeDetails(t, entity.plan_no)).ToList();
+                    rangeDetails = rangeDtos.Select(t => CreateRangeDetails(t, entity.plan_no)).ToList();
                 }
-                if (extdetailDtos != null && extdetailDtos.Count() > 0)
+                if (excludeDtos != null && excludeDtos.Count() > 0)
                 {
-                    extDetails = extdetailDtos.Select(t => CreateExtDetails(t, entity.plan_no)).ToList();
+                    excludeDetails = excludeDtos.Select(t => CreateExtDetails(t, entity.plan_no)).ToList();
                 }
                 // The current detail rows are read before the transaction starts. All of them are
                 // then removed and the submitted ones added in the same Save. The plan ends up
                 // with exactly the submitted rows, and an empty or missing list clears that kind
                 // of detail.
-                existingBuyDetails = Repository.t_vip_rebate_plan_branch.Where(t => t.plan_no == entity.plan_no).ToList();
-                existingJcDetails = Repository.t_vip_rebate_plan_range.Where(t => t.plan_no == entity.plan_no).ToList();
-                existingExtDetails = Repository.t_vip_rebate_plan_exclude.Where(t => t.plan_no == entity.plan_no).ToList();
+                existingBranchDetails = Repository.t_vip_rebate_plan_branch.Where(t => t.plan_no == entity.plan_no).ToList();
+                existingRangeDetails = Repository.t_vip_rebate_plan_range.Where(t => t.plan_no == entity.plan_no).ToList();
+                existingExcludeDetails = Repository.t_vip_rebate_plan_exclude.Where(t => t.plan_no == entity.plan_no).ToList();
 
                 using (var trans = Repository.Database.BeginTransaction())
                 {
                     BeforeModify(entity, operId, operName, branchNo, branchName);
-                    if (!ValidateBeforeModify(entity, buyDetails, jcDetails, extDetails, operId, operName, branchNo, branchName, ref error))
+                    if (!ValidateBeforeModify(entity, branchDetails, rangeDetails, excludeDetails, operId, operName, branchNo, branchName, ref error))
                     {
                         trans.Rollback();
                         return null;
                     }
                     Repository.Update(entity);
-                    if (existingBuyDetails != null && existingBuyDetails.Count() > 0)
+                    if (existingBranchDetails != null && existingBranchDetails.Count() > 0)
                     {
-                        Repository.Remove(existingBuyDetails);
+                        Repository.Remove(existingBranchDetails);
                     }
-                    if (buyDetails != null && buyDetails.Count() > 0)
+                    if (branchDetails != null && branchDetails.Count() > 0)
                     {
-                        Repository.Add(buyDetails);
+                        Repository.Add(branchDetails);
                     }
-                    if (existingJcDetails != null && existingJcDetails.Count() > 0)
+                    if (existingRangeDetails != null && existingRangeDetails.Count() > 0)
                     {
-                        Repository.Remove(existingJcDetails);
+                        Repository.Remove(existingRangeDetails);
                     }
-                    if (jcDetails != null && jcDetails.Count() > 0)
+                    if (rangeDetails != null && rangeDetails.Count() > 0)
                     {
-                        Repository.Add(jcDetails);
+                        Repository.Add(rangeDetails);
                     }
-                    if (existingExtDetails != null && existingExtDetails.Count() > 0)
+                    if (existingExcludeDetails != null && existingExcludeDetails.Count() > 0)
                     {
-                        Repository.Remove(existingExtDetails);
+                        Repository.Remove(existingExcludeDetails);
                     }
-                    if (extDetails != null && extDetails.Count() > 0)
+                    if (excludeDetails != null && excludeDetails.Count() > 0)
                     {
-                        Repository.Add(extDetails);
+                        Repository.Add(excludeDetails);
                     }
                     Repository.Save();
 
@@ -230,9 +230,9 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 // Only the plan number is set. It identifies the master row, and the plan's detail
                 // rows are removed in the same Save.
                 var entity = CreateEntityForDelete(data);
-                var existingBuyDetails = Repository.t_vip_rebate_plan_branch.Where(t => t.plan_no == data.plan_no).ToList();
-                var existingJcDetails = Repository.t_vip_rebate_plan_range.Where(t => t.plan_no == data.plan_no).ToList();
-                var existingExtDetails = Repository.t_vip_rebate_plan_exclude.Where(t => t.plan_no == data.plan_no).ToList();
+                var existingBranchDetails = Repository.t_vip_rebate_plan_branch.Where(t => t.plan_no == data.plan_no).ToList();
+                var existingRangeDetails = Repository.t_vip_rebate_plan_range.Where(t => t.plan_no == data.plan_no).ToList();
+                var existingExcludeDetails = Repository.t_vip_rebate_plan_exclude.Where(t => t.plan_no == data.plan_no).ToList();
 
                 using (var trans = Repository.Database.BeginTransaction())
                 {
@@ -242,9 +242,9 @@ namespace EVMETOR.ESHOP5.Application.Vip
                         return false;
                     }
                     Repository.Remove(entity);
-                    Repository.Remove(existingBuyDetails);
-                    Repository.Remove(existingJcDetails);
-                    Repository.Remove(existingExtDetails);
+                    Repository.Remove(existingBranchDetails);
+                    Repository.Remove(existingRangeDetails);
+                    Repository.Remove(existingExcludeDetails);
                     Repository.Save();
                     trans.Commit();
                 }
@@ -277,8 +277,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
                         trans.Rollback();
                         return false;
                     }
-                    var entity2 = CreateApproveMaster(entity, operId);
-                    Repository.Update(entity2);
+                    var approvedMaster = CreateApproveMaster(entity, operId);
+                    Repository.Update(approvedMaster);
                     Repository.Save();
                     trans.Commit();
                 }
@@ -309,8 +309,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
                         trans.Rollback();
                         return false;
                     }
-                    var entity2 = CreateStopMaster(entity, operId);
-                    Repository.Update(entity2);
+                    var stoppedMaster = CreateStopMaster(entity, operId);
+                    Repository.Update(stoppedMaster);
                     Repository.Save();
                     trans.Commit();
                 }

@@ -10,7 +10,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
     using Newtonsoft.Json.Linq;
     using System;
     using System.Collections.Generic;
-    using System.Data.Entity;
     using System.IO;
     using System.Linq;
     using System.Security.AccessControl;
@@ -42,14 +41,12 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
         public override VipSaleRebatePlanDetailDTO QueryEntity(List<System.Linq.Expressions.Expression<Func<t_vip_rebate_plan_master, bool>>> lstWhere)
         {
-            VipSaleRebatePlanDetailDTO visdd = base.QueryEntity(lstWhere);
-            return visdd;
+            return base.QueryEntity(lstWhere);
         }
 
         protected override System.Linq.Expressions.Expression<Func<VipSaleRebatePlanDTO, object>> CreateDefaultOrderByExpression()
         {
-            System.Linq.Expressions.Expression<Func<VipSaleRebatePlanDTO, object>> expression = t => t.plan_no;
-            return expression;
+            return t => t.plan_no;
         }
 
         public override VipSaleRebatePlanDetailDTO Insert(VipSaleRebatePlanDetailDTO data, string operId, string operName, string branchNo, string branchName, ref string error)
@@ -63,57 +60,48 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 // The plan number is taken here, before any detail row is built, because every
                 // branch, range and exclude row copies master.plan_no.
                 t_vip_rebate_plan_master master = this.CreateNewMaster(data, operId, branchNo);
-                List<VipSaleRebateBranchDTO> lstDetail = data.branchdetail;
-                List<VipSaleRebateRangeDTO> lstDetail2 = data.rangedetail;
-                List<VipSaleRebateExcludeDTO> list3 = data.extdetail;
-                List<t_vip_rebate_plan_branch> list4 = new List<t_vip_rebate_plan_branch>();
-                List<t_vip_rebate_plan_range> list5 = new List<t_vip_rebate_plan_range>();
-                List<t_vip_rebate_plan_exclude> list6 = new List<t_vip_rebate_plan_exclude>();
-                if ((lstDetail != null) && (lstDetail.Count<VipSaleRebateBranchDTO>() > 0))
+                List<VipSaleRebateBranchDTO> branchDtos = data.branchdetail;
+                List<VipSaleRebateRangeDTO> rangeDtos = data.rangedetail;
+                List<VipSaleRebateExcludeDTO> excludeDtos = data.extdetail;
+                List<t_vip_rebate_plan_branch> branchDetails = new List<t_vip_rebate_plan_branch>();
+                List<t_vip_rebate_plan_range> rangeDetails = new List<t_vip_rebate_plan_range>();
+                List<t_vip_rebate_plan_exclude> excludeDetails = new List<t_vip_rebate_plan_exclude>();
+                if ((branchDtos != null) && (branchDtos.Count() > 0))
                 {
-                    list4 = lstDetail.Select<VipSaleRebateBranchDTO, t_vip_rebate_plan_branch>(delegate(VipSaleRebateBranchDTO t)
-                    {
-                        return this.CreateBranchDetails(t, master.plan_no);
-                    }).ToList<t_vip_rebate_plan_branch>();
+                    branchDetails = branchDtos.Select(t => this.CreateBranchDetails(t, master.plan_no)).ToList();
                 }
-                if ((lstDetail2 != null) && (lstDetail2.Count<VipSaleRebateRangeDTO>() > 0))
+                if ((rangeDtos != null) && (rangeDtos.Count() > 0))
                 {
-                    list5 = lstDetail2.Select<VipSaleRebateRangeDTO, t_vip_rebate_plan_range>(delegate(VipSaleRebateRangeDTO t)
-                    {
-                        return this.CreateRangeDetails(t, master.plan_no);
-                    }).ToList<t_vip_rebate_plan_range>();
+                    rangeDetails = rangeDtos.Select(t => this.CreateRangeDetails(t, master.plan_no)).ToList();
                 }
-                if ((list3 != null) && (list3.Count<VipSaleRebateExcludeDTO>() > 0))
+                if ((excludeDtos != null) && (excludeDtos.Count() > 0))
                 {
-                    list6 = list3.Select<VipSaleRebateExcludeDTO, t_vip_rebate_plan_exclude>(delegate(VipSaleRebateExcludeDTO t)
-                    {
-                        return this.CreateExtDetails(t, master.plan_no);
-                    }).ToList<t_vip_rebate_plan_exclude>();
+                    excludeDetails = excludeDtos.Select(t => this.CreateExtDetails(t, master.plan_no)).ToList();
                 }
                 // The master and all detail rows are saved in one transaction, so a failed check
                 // or save leaves no partial plan behind.
-                using (var dbContextTransaction = ((DbContext)base.Repository).Database.BeginTransaction())
+                using (var dbContextTransaction = base.Repository.Database.BeginTransaction())
                 {
                     // BeforeInsert runs before validation, so oper_man and oper_date are already
                     // set when ValidateBeforeInsert sees the master.
                     this.BeforeInsert(master, operId, operName, branchNo, branchName);
-                    if (!this.ValidateBeforeInsert(master, list4, list5, list6, operId, operName, branchNo, branchName, ref error))
+                    if (!this.ValidateBeforeInsert(master, branchDetails, rangeDetails, excludeDetails, operId, operName, branchNo, branchName, ref error))
                     {
                         dbContextTransaction.Rollback();
                         return null;
                     }
                     base.Repository.Add(master);
-                    if ((list4 != null) && (list4.Count<t_vip_rebate_plan_branch>() > 0))
+                    if ((branchDetails != null) && (branchDetails.Count() > 0))
                     {
-                        base.Repository.Add(list4);
+                        base.Repository.Add(branchDetails);
                     }
-                    if ((list5 != null) && (list5.Count<t_vip_rebate_plan_range>() > 0))
+                    if ((rangeDetails != null) && (rangeDetails.Count() > 0))
                     {
-                        base.Repository.Add(list5);
+                        base.Repository.Add(rangeDetails);
                     }
-                    if ((list6 != null) && (list6.Count<t_vip_rebate_plan_exclude>() > 0))
+                    if ((excludeDetails != null) && (excludeDetails.Count() > 0))
                     {
-                        base.Repository.Add(list6);
+                        base.Repository.Add(excludeDetails);
                     }
                     // Save runs before AfterInsert, so AfterInsert sees the rows already written
                     // but still inside the open transaction.
@@ -186,7 +174,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 plan_name = dto.plan_name,
                 approve_flag = "0",
                 begin_date = dto.begin_date,
-                end_date = dto.end_date.HasValue ? (DateTime?)DateTime.Parse(dto.end_date.Value.ToShortDateString() + " 23:59:59") : dto.end_date,
+                end_date = dto.end_date.HasValue ? DateTime.Parse(dto.end_date.Value.ToShortDateString() + " 23:59:59") : dto.end_date,
                 plan_limit = (dto.plan_limit.ToLower() == "true") ? "1" : "0",
                 plan_conditions = dto.plan_conditions,
                 vip_group = dto.vip_group,
@@ -226,7 +214,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 plan_no = dto.plan_no,
                 plan_name = dto.plan_name,
                 begin_date = dto.begin_date,
-                end_date = dto.end_date.HasValue ? (DateTime?)DateTime.Parse(dto.end_date.Value.ToShortDateString() + " 23:59:59") : dto.end_date,
+                end_date = dto.end_date.HasValue ? DateTime.Parse(dto.end_date.Value.ToShortDateString() + " 23:59:59") : dto.end_date,
                 approve_flag = "0",
                 oper_date = dto.oper_date,
                 oper_man = dto.oper_man,
@@ -341,13 +329,11 @@ namespace EVMETOR.ESHOP5.Application.Vip
         /// rejected, and since the end date was moved to 23:59:59, both dates may fall on the same
         /// day.
         /// </summary>
-        private bool ValidateMaster(t_vip_rebate_plan_master entity, List<t_vip_rebate_plan_range> buydetails, ref string message)
+        private bool ValidateMaster(t_vip_rebate_plan_master entity, List<t_vip_rebate_plan_range> rangeDetails, ref string message)
         {
             if ((entity.begin_date != null) && (entity.end_date != null))
             {
-                DateTime? nullable = entity.begin_date;
-                DateTime? nullable2 = entity.end_date;
-                if ((nullable.GetValueOrDefault() > nullable2.GetValueOrDefault()) && (nullable.HasValue && nullable2.HasValue))
+                if (entity.begin_date > entity.end_date)
                 {
                     message = "方案有效结束日期不得早于开始日期！";
                     return false;
@@ -356,18 +342,18 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return true;
         }
 
-        private bool ValidateBeforeInsert(t_vip_rebate_plan_master entity, List<t_vip_rebate_plan_branch> details, List<t_vip_rebate_plan_range> jcdetails, List<t_vip_rebate_plan_exclude> buydetails, string operId, string operName, string branchNo, string branchName, ref string message)
+        private bool ValidateBeforeInsert(t_vip_rebate_plan_master entity, List<t_vip_rebate_plan_branch> branchDetails, List<t_vip_rebate_plan_range> rangeDetails, List<t_vip_rebate_plan_exclude> excludeDetails, string operId, string operName, string branchNo, string branchName, ref string message)
         {
-            if (!this.ValidateMaster(entity, jcdetails, ref message))
+            if (!this.ValidateMaster(entity, rangeDetails, ref message))
             {
                 return false;
             }
             return true;
         }
 
-        private bool ValidateBeforeModify(t_vip_rebate_plan_master entity, List<t_vip_rebate_plan_branch> details, List<t_vip_rebate_plan_range> jcdetails, List<t_vip_rebate_plan_exclude> buydetails, string operId, string operName, string branchNo, string branchName, ref string message)
+        private bool ValidateBeforeModify(t_vip_rebate_plan_master entity, List<t_vip_rebate_plan_branch> branchDetails, List<t_vip_rebate_plan_range> rangeDetails, List<t_vip_rebate_plan_exclude> excludeDetails, string operId, string operName, string branchNo, string branchName, ref string message)
         {
-            if (!this.ValidateMaster(entity, jcdetails, ref message))
+            if (!this.ValidateMaster(entity, rangeDetails, ref message))
             {
                 return false;
             }
@@ -378,11 +364,11 @@ namespace EVMETOR.ESHOP5.Application.Vip
         {
             try
             {
-                int num;
-                // num is the total match count from LoadData, and a count of zero stops the export
+                int total;
+                // total is the match count from LoadData, and a count of zero stops the export
                 // with an error before any file is made.
-                List<VipSaleRebatePlanDTO> lst = base.LoadData(exps, null, null, orderBy, asc, out num);
-                if (num == 0)
+                List<VipSaleRebatePlanDTO> lst = base.LoadData(exps, null, null, orderBy, asc, out total);
+                if (total == 0)
                 {
                     error = "没有数据导出！";
                     return false;
@@ -392,10 +378,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 this.HandleExportDatas(lst);
                 Dictionary<string, ExcelColumnFormatter> formatters = new Dictionary<string, ExcelColumnFormatter>();
                 Dictionary<string, string> styles = this.CreateExcelColumnStyleDic();
-                List<ExcelColumn> columns2 = (from e in columns
+                List<ExcelColumn> orderedColumns = (from e in columns
                     orderby e.orderIndex
-                    select e).ToList<ExcelColumn>();
-                filePath = this.createExcel(lst, columns2, formatters, styles, conditions);
+                    select e).ToList();
+                filePath = this.createExcel(lst, orderedColumns, formatters, styles, conditions);
                 return true;
             }
             catch (Exception exception)
@@ -407,34 +393,34 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
         protected virtual void HandleExportDatas(List<VipSaleRebatePlanDTO> lst)
         {
-            foreach (VipSaleRebatePlanDTO NDTO in lst)
+            foreach (VipSaleRebatePlanDTO dto in lst)
             {
-                if (NDTO.approve_flag == "1")
+                if (dto.approve_flag == "1")
                 {
-                    NDTO.approve_flag = "已审核";
+                    dto.approve_flag = "已审核";
                 }
                 else
                 {
-                    NDTO.approve_flag = string.Empty;
+                    dto.approve_flag = string.Empty;
                 }
-                if (NDTO.stop_flag == "1")
+                if (dto.stop_flag == "1")
                 {
-                    NDTO.stop_flag = "已终止";
+                    dto.stop_flag = "已终止";
                 }
                 else
                 {
-                    NDTO.stop_flag = string.Empty;
+                    dto.stop_flag = string.Empty;
                 }
                 // When plan_limit is "1", the validity reads as unlimited. Otherwise, a date range
                 // is shown only if both dates are set, and valid_date is left untouched if either
                 // is missing.
-                if (NDTO.plan_limit == "1")
+                if (dto.plan_limit == "1")
                 {
-                    NDTO.valid_date = "不限";
+                    dto.valid_date = "不限";
                 }
-                else if (NDTO.begin_date.HasValue && NDTO.end_date.HasValue)
+                else if (dto.begin_date.HasValue && dto.end_date.HasValue)
                 {
-                    NDTO.valid_date = NDTO.begin_date.Value.ToString("yyyy-MM-dd") + "~" + NDTO.end_date.Value.ToString("yyyy-MM-dd");
+                    dto.valid_date = dto.begin_date.Value.ToString("yyyy-MM-dd") + "~" + dto.end_date.Value.ToString("yyyy-MM-dd");
                 }
             }
         }
@@ -459,7 +445,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
         {
             // At 65535 rows or more, the export switches to .xlsx, because the older .xls sheet
             // holds at most 65536 rows.
-            bool is2007 = rows.Count >= 0xffff;
+            bool is2007 = rows.Count >= 65535;
             // Without a "reportName" condition, the file name begins with "report".
             string reportName = conditions.ContainsKey("reportName") ? conditions["reportName"].ToObject<string>() : "report";
             string fileName = this.CreateFileName(reportName, is2007);
@@ -473,16 +459,16 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 throw new ArgumentException("导出文件名无效！");
             }
-            List<ExcelColumn> columns2 = (from e in columns
+            List<ExcelColumn> orderedColumns = (from e in columns
                 orderby e.orderIndex
-                select e).ToList<ExcelColumn>();
+                select e).ToList();
             if (is2007)
             {
-                ExcelHelper.GenerateExcelXLSX<VipSaleRebatePlanDTO>(rows, columns2, formatters, styles, path, false);
+                ExcelHelper.GenerateExcelXLSX(rows, orderedColumns, formatters, styles, path, false);
             }
             else
             {
-                ExcelHelper.GenerateExcel<VipSaleRebatePlanDTO>(rows, columns2, formatters, styles, path, false);
+                ExcelHelper.GenerateExcel(rows, orderedColumns, formatters, styles, path, false);
             }
             string clientExportFilePath = this.GetClientExportFilePath(fileName);
             return clientExportFilePath;
