@@ -38,7 +38,7 @@ namespace EVMETOR.ESHOP5.Application.Timingtask
         public void Execute(IJobExecutionContext context)
         {
             // Exceptions are logged at debug level, so a failed run does not fault the scheduler.
-            Logger.Debug("Qrartz: Execute VipMarketingGroupJob.");
+            Logger.Debug("Quartz: Execute VipMarketingGroupJob.");
             try
             {
                 AutoCompute();
