@@ -1,6 +1,6 @@
 -- The main catalog (eshop5): the tables the application and its lower layers read and write,
--- and the product's own base rows. Procedures and functions come with the issues whose jobs
--- call them. Amounts and quantities are numeric(16,4).
+-- the product's own base rows, and the procedures and functions the program calls. Amounts and
+-- quantities are numeric(16,4).
 
 -- System settings, one value per setting id (SysSettingService).
 CREATE TABLE t_sys_system (

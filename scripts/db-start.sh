@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Starts what the database jobs need: Debian's PostgreSQL cluster and the SQL Server stand-in
+# Starts the databases: Debian's PostgreSQL cluster and the SQL Server stand-in
 # (stubs/SqlServer) on 127.0.0.1,14330, with each db/CATALOG.sql loaded afresh into CATALOG; and the
 # licence server stand-in (stubs/LicenseServer, always refuses) on 127.0.0.1:8090 for the PosApi.
 # Stop them with scripts/db-stop.sh.
