@@ -5,7 +5,7 @@ using System.Data;
 namespace SqlServerStandIn
 {
     /// <summary>
-    /// A parameter of an sp_executesql call or of a procedure call, named with its @.
+    /// A parameter of an sp_executesql call, named with its @.
     /// Value is null for SQL NULL. The engine writes the new value of an OUTPUT parameter back.
     /// </summary>
     public sealed class SqlParam

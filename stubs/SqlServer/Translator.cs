@@ -672,9 +672,9 @@ namespace SqlServerStandIn
 
         private List<string> AlterTable(int k)
         {
-            int name = k;
+            int nameStart = k;
             k += k + 1 < _t.Count && _t[k + 1].IsSym(".") ? 3 : 1;
-            string table = Tr(name, k);
+            string table = Tr(nameStart, k);
             string tableBase = NameOf(_t[k - 1]);
             string prefix = "ALTER TABLE " + table + " ";
             if (_t[k].Is("WITH"))
@@ -760,16 +760,16 @@ namespace SqlServerStandIn
                         break;
                     }
                 }
-                int po = p + 1;
-                int pc = Match(t, po);
-                string agg = t[po + 1].Text;
-                int ac = Match(t, po + 2);
-                string value = Join(t, po + 3, ac);
-                string valueName = NameOf(t[ac - 1]);
-                var column = t[ac + 2];
-                int lc = Match(t, ac + 4);
-                var values = t.Skip(ac + 5).Take(lc - ac - 5).Where(x => !x.IsSym(",")).ToList();
-                int end = pc + 1;
+                int pivotOpen = p + 1;
+                int pivotClose = Match(t, pivotOpen);
+                string agg = t[pivotOpen + 1].Text;
+                int aggregateClose = Match(t, pivotOpen + 2);
+                string value = Join(t, pivotOpen + 3, aggregateClose);
+                string valueName = NameOf(t[aggregateClose - 1]);
+                var column = t[aggregateClose + 2];
+                int listClose = Match(t, aggregateClose + 4);
+                var values = t.Skip(aggregateClose + 5).Take(listClose - aggregateClose - 5).Where(x => !x.IsSym(",")).ToList();
+                int end = pivotClose + 1;
                 string alias = "";
                 if (end < t.Count && t[end].Is("AS"))
                 {
