@@ -27,8 +27,6 @@ namespace EVMETOR.ESHOP5.Application.SQS
         /// </summary>
         public override List<RptImflowQueryDTO> Query(int? beginPosition, int? endPosition, string sort, bool asc, Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo,DateTime? time)
         {
-            List<RptImflowQueryDTO> dtos = new List<RptImflowQueryDTO>();
-
             // {0} takes the WHERE clause, {1} the sort column and {2} the direction. rn is
             // numbered inside the view query, so it follows this ORDER BY and not any later
             // ordering.
@@ -70,8 +68,7 @@ namespace EVMETOR.ESHOP5.Application.SQS
                 // The view lives in the separate old ledger database, whose connection settings
                 // are read from system settings on each call.
                 DataTable _dt = GetViewData(sql, GetParams(conditions, time));
-                var result = DataTableToDTO(_dt);
-                return result;
+                return DataTableToDTO(_dt);
             }
             catch (Exception ex)
             {
@@ -100,17 +97,17 @@ namespace EVMETOR.ESHOP5.Application.SQS
                 {
                     // A null amount counts as zero. A row with no value in one column still counts
                     // toward total and toward the other columns' sums.
-                    rowSum.in_qty = dtolist.Sum(x => (x.in_qty == null ? new decimal(0) : x.in_qty));
-                    rowSum.in_amt = dtolist.Sum(x => (x.in_amt == null ? new decimal(0) : x.in_amt));
-                    rowSum.in_cost_amt = dtolist.Sum(x => (x.in_cost_amt == null ? new decimal(0) : x.in_cost_amt));
-                    rowSum.in_tax_amt = dtolist.Sum(x => (x.in_tax_amt == null ? new decimal(0) : x.in_tax_amt));
-                    rowSum.purchase_tax_amt = dtolist.Sum(x => (x.purchase_tax_amt == null ? new decimal(0) : x.purchase_tax_amt));
-                    rowSum.out_qty = dtolist.Sum(x => (x.out_qty == null ? new decimal(0) : x.out_qty));
-                    rowSum.out_amt = dtolist.Sum(x => (x.out_amt == null ? new decimal(0) : x.out_amt));
-                    rowSum.out_cost_amt = dtolist.Sum(x => (x.out_cost_amt == null ? new decimal(0) : x.out_cost_amt));
-                    rowSum.out_tax_amt = dtolist.Sum(x => (x.out_tax_amt == null ? new decimal(0) : x.out_tax_amt));
-                    rowSum.in_amt_sale_price = dtolist.Sum(x => (x.in_amt_sale_price == null ? new decimal(0) : x.in_amt_sale_price));
-                    rowSum.differ_amt = dtolist.Sum(x => (x.differ_amt == null ? new decimal(0) : x.differ_amt));
+                    rowSum.in_qty = dtolist.Sum(x => (x.in_qty == null ? 0m : x.in_qty));
+                    rowSum.in_amt = dtolist.Sum(x => (x.in_amt == null ? 0m : x.in_amt));
+                    rowSum.in_cost_amt = dtolist.Sum(x => (x.in_cost_amt == null ? 0m : x.in_cost_amt));
+                    rowSum.in_tax_amt = dtolist.Sum(x => (x.in_tax_amt == null ? 0m : x.in_tax_amt));
+                    rowSum.purchase_tax_amt = dtolist.Sum(x => (x.purchase_tax_amt == null ? 0m : x.purchase_tax_amt));
+                    rowSum.out_qty = dtolist.Sum(x => (x.out_qty == null ? 0m : x.out_qty));
+                    rowSum.out_amt = dtolist.Sum(x => (x.out_amt == null ? 0m : x.out_amt));
+                    rowSum.out_cost_amt = dtolist.Sum(x => (x.out_cost_amt == null ? 0m : x.out_cost_amt));
+                    rowSum.out_tax_amt = dtolist.Sum(x => (x.out_tax_amt == null ? 0m : x.out_tax_amt));
+                    rowSum.in_amt_sale_price = dtolist.Sum(x => (x.in_amt_sale_price == null ? 0m : x.in_amt_sale_price));
+                    rowSum.differ_amt = dtolist.Sum(x => (x.differ_amt == null ? 0m : x.differ_amt));
 
                     reportSum.total = dtolist.Count;
                     reportSum.row = rowSum;
@@ -136,30 +133,13 @@ namespace EVMETOR.ESHOP5.Application.SQS
             // the "host,port" form that SqlClient expects.
             if (port.Equals("1433"))
             {
-                connstr = string.Format("Data Source={0};Initial Catalog={1};User ID={2};Password={3};Connect Timeout=5;Workstation ID={4};Application Name={5}", new object[]
-			    {
-				  ip,
-				  dbname,
-				  user,
-				  password,
-				  Dns.GetHostName().Trim(),
-				  "getViewData"
-			    });
+                connstr = string.Format("Data Source={0};Initial Catalog={1};User ID={2};Password={3};Connect Timeout=5;Workstation ID={4};Application Name={5}", ip, dbname, user, password, Dns.GetHostName().Trim(), "getViewData");
             }
             else
             {
                 // Connect Timeout=5 makes an unreachable server fail fast. The 120-second limit in
                 // PrepareCommand covers only query execution.
-                connstr = string.Format("Data Source={0},{1};Initial Catalog={2};User ID={3};Password={4};Connect Timeout=5;Workstation ID={5};Application Name={6}", new object[]
-			    {
-				  ip,
-				  port,
-				  dbname,
-				  user,
-				  password,
-				  Dns.GetHostName().Trim(),
-				  "getViewData"
-			    });
+                connstr = string.Format("Data Source={0},{1};Initial Catalog={2};User ID={3};Password={4};Connect Timeout=5;Workstation ID={5};Application Name={6}", ip, port, dbname, user, password, Dns.GetHostName().Trim(), "getViewData");
             }
             // Disposed in the finally block, so the connection is released even when Fill throws.
             SqlConnection connection = new SqlConnection(connstr);
@@ -229,8 +209,6 @@ namespace EVMETOR.ESHOP5.Application.SQS
             }
             for (int i = 0; i < dt.Rows.Count; i++)
             {
-                DataRow dr = dt.Rows[i];
-
                 dtos.Add(new RptImflowQueryDTO()
                 {
                     rn = dt.Rows[i].Field<Int64>("rn"),
@@ -350,7 +328,6 @@ namespace EVMETOR.ESHOP5.Application.SQS
             }
             for (int i = 0; i < dt.Rows.Count; i++)
             {
-                DataRow dr = dt.Rows[i];
                 dtos.Add(new BranchDTO()
                 {
                     id = dt.Rows[i].Field<string>("branch_no"),
@@ -367,7 +344,6 @@ namespace EVMETOR.ESHOP5.Application.SQS
         /// </summary>
         public List<BranchDTO> QueryBranches(Dictionary<string, JToken> conditions)
         {
-            List<BranchDTO> dtos = new List<BranchDTO>();
             string sql = "select branch_no,branch_name,trade_type,branch_man,branch_tel from v_rpt_branch {0}";
 
             StringBuilder sb = new StringBuilder();
@@ -384,8 +360,7 @@ namespace EVMETOR.ESHOP5.Application.SQS
                 cmdParams.Add(new SqlParameter("@query", conditions["query"].ToObject<string>().Trim() + "%"));
             }
             DataTable _dt = GetViewData(sql, cmdParams);
-            var result = DataTableToBranchDTO(_dt);
-            return result;
+            return DataTableToBranchDTO(_dt);
         }
         /// <summary>
         /// Prefix match, not exact: "01" also returns "0101" and "0102". A null branch_no makes the
@@ -394,12 +369,10 @@ namespace EVMETOR.ESHOP5.Application.SQS
         public List<BranchDTO> QueryBranchById(string branch_no)
         {
             string sql = "select branch_no,branch_name,trade_type,branch_man,branch_tel from v_rpt_branch  where   branch_no like @branch_no";
-            StringBuilder sb = new StringBuilder();
             List<SqlParameter> cmdParams = new List<SqlParameter>();
             cmdParams.Add(new SqlParameter("@branch_no", branch_no + "%"));
             DataTable _dt = GetViewData(sql, cmdParams);
-            var result = DataTableToBranchDTO(_dt);
-            return result;
+            return DataTableToBranchDTO(_dt);
         }
         #endregion
     }

@@ -110,15 +110,15 @@ namespace EVMETOR.ESHOP5.Application.SQS
         {
             String dbip = _sysSetSrv.GetSystemValByVarId("prodid_ip", "");
             String dbport = _sysSetSrv.GetSystemValByVarId("prodid_port", "");
-            String dburl = _sysSetSrv.GetSystemValByVarId("prodid_svname", "");
-            string dbname = _sysSetSrv.GetSystemValByVarId("prodid_name", "");
+            String dbname = _sysSetSrv.GetSystemValByVarId("prodid_svname", "");
+            string dbuser = _sysSetSrv.GetSystemValByVarId("prodid_name", "");
             string dbpwd = _sysSetSrv.GetSystemValByVarId("prodid_pwd", "");
             // The ip, port, name and password settings are stored encrypted and decrypted here.
             // prodid_svname is used as the catalog name exactly as it is stored, with no
             // decryption.
             dbip = SIString.DESDecrypt(dbip, "<DES_KEY>");
             dbport = SIString.DESDecrypt(dbport, "<DES_KEY>");
-            dbname = SIString.DESDecrypt(dbname, "<DES_KEY>");
+            dbuser = SIString.DESDecrypt(dbuser, "<DES_KEY>");
             dbpwd = SIString.DESDecrypt(dbpwd, "<DES_KEY>");
             string connStr = "";
             // Port 1433 is omitted from Data Source and any other port is written as "host,port".
@@ -128,12 +128,12 @@ namespace EVMETOR.ESHOP5.Application.SQS
                 // The connect timeout is 5 seconds, so an unreachable ledger fails fast.
                 // Workstation ID and Application Name label the session on the server.
                 connStr = string.Format("Data Source={0};Initial Catalog={1};User ID={2};Password={3};Connect Timeout=5;Workstation ID={4};Application Name={5}"
-                                    , dbip, dburl, dbname, dbpwd, Dns.GetHostName().Trim(), "getViewData");
+                                    , dbip, dbname, dbuser, dbpwd, Dns.GetHostName().Trim(), "getViewData");
             }
             else
             {
                 connStr = string.Format("Data Source={0},{1};Initial Catalog={2};User ID={3};Password={4};Connect Timeout=5;Workstation ID={5};Application Name={6}"
-                                     , dbip, dbport, dburl, dbname, dbpwd, Dns.GetHostName().Trim(), "getViewData");
+                                     , dbip, dbport, dbname, dbuser, dbpwd, Dns.GetHostName().Trim(), "getViewData");
             }
 
             // The using block closes the connection even when Fill throws, so the explicit Close
@@ -345,16 +345,16 @@ namespace EVMETOR.ESHOP5.Application.SQS
                 // If beginDate is present but does not parse to a value, the lower bound falls
                 // back to 1900-01-01. The filter uses greater-or-equal, so a row stamped
                 // exactly at the begin instant is included.
-                DateTime nnd = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (date.HasValue) nnd = date.Value;
-                paras.Add(new SqlParameter("@beginDate", nnd));
+                DateTime beginTime = new DateTime(1900, 1, 1, 0, 0, 0);
+                if (date.HasValue) beginTime = date.Value;
+                paras.Add(new SqlParameter("@beginDate", beginTime));
             }
             if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
             {
                 DateTime? date = conditions["endDate"].ToObject<DateTime?>();
                 // If endDate is present but does not parse to a value, the bound falls back to
                 // 9999-01-01, which in effect leaves the upper end open.
-                DateTime now = new DateTime(9999, 1, 1, 0, 0, 0);
+                DateTime endTime = new DateTime(9999, 1, 1, 0, 0, 0);
                 if (date.HasValue)
                 {
                     // When the requested end date is today or later and a snapshot time is
@@ -363,7 +363,7 @@ namespace EVMETOR.ESHOP5.Application.SQS
                     // sum.time.
                     if (DateTime.Compare(date.Value, DateTime.Now.Date) >= 0 && time != null)
                     {
-                        now = time.Value;
+                        endTime = time.Value;
                     }
                     else if (date.HasValue)
                     {
@@ -371,11 +371,11 @@ namespace EVMETOR.ESHOP5.Application.SQS
                         // For a past end date the bound becomes the start of the next day. For
                         // example, 2020-03-05 becomes 2020-03-06 00:00:00, so with
                         // oper_date<@endDate the whole of 2020-03-05 is included.
-                        now = date.Value.AddDays(1);
+                        endTime = date.Value.AddDays(1);
                     }
 
                 }
-                paras.Add(new SqlParameter("@endDate", now));
+                paras.Add(new SqlParameter("@endDate", endTime));
             }
             if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
             {

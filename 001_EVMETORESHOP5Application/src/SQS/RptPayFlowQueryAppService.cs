@@ -131,9 +131,9 @@ namespace EVMETOR.ESHOP5.Application.SQS
                 DataTable result = new DataTable();
                 SqlCommand cmd = new SqlCommand(sqlQuery, sqlConn);
                 PrepareCommand(cmd, sqlConn, null, sqlQuery, cmdParams);
-                SqlDataAdapter sqlDaper = new SqlDataAdapter(cmd);
+                SqlDataAdapter sqlAdapter = new SqlDataAdapter(cmd);
                 sqlConn.Open();
-                sqlDaper.Fill(result);
+                sqlAdapter.Fill(result);
                 sqlConn.Close();
                 return result;
             }
@@ -141,7 +141,7 @@ namespace EVMETOR.ESHOP5.Application.SQS
             {
                 // The connection is disposed even when Fill throws, so a failed query does not
                 // leave it open.
-                if (sqlConn != null) ((IDisposable)sqlConn).Dispose();
+                if (sqlConn != null) sqlConn.Dispose();
             }
         }
 

@@ -27,11 +27,11 @@ namespace EVMETOR.ESHOP5.Application.SQS
             // Each filter clause here must be guarded by the same test as its parameter in
             // GetParams; a clause added without its parameter leaves an undeclared name in the SQL
             // and the query fails.
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(((string)conditions["beginDate"].ToObject<string>()).Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
             {
                 sqlWhere.Append(" and oper_date>=@beginDate");
             }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(((string)conditions["endDate"].ToObject<string>()).Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
             {
                 sqlWhere.Append(" and oper_date<@endDate");
             }
@@ -41,11 +41,11 @@ namespace EVMETOR.ESHOP5.Application.SQS
                 // also matches "010" and "0123".
                 sqlWhere.Append(" and branch_no like @branch_no");
             }
-            if (conditions.ContainsKey("card_id") && !string.IsNullOrEmpty(((string)conditions["card_id"].ToObject<string>()).Trim()))
+            if (conditions.ContainsKey("card_id") && !string.IsNullOrEmpty(conditions["card_id"].ToObject<string>().Trim()))
             {
                 sqlWhere.Append(" and card_id like @card_id");
             }
-            if (conditions.ContainsKey("Item_no") && !string.IsNullOrEmpty(((string)conditions["Item_no"].ToObject<string>()).Trim()))
+            if (conditions.ContainsKey("Item_no") && !string.IsNullOrEmpty(conditions["Item_no"].ToObject<string>().Trim()))
             {
                 sqlWhere.Append(" and Item_no like @Item_no");
             }
@@ -211,7 +211,7 @@ namespace EVMETOR.ESHOP5.Application.SQS
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
         {
             List<SqlParameter> sqlParams = new List<SqlParameter>();
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(((string)conditions["beginDate"].ToObject<string>()).Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
             {
 
                 DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
@@ -222,7 +222,7 @@ namespace EVMETOR.ESHOP5.Application.SQS
                     beginTime = (DateTime)beginDate;
                 sqlParams.Add(new SqlParameter("@beginDate", beginTime));
             }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(((string)conditions["endDate"].ToObject<string>()).Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
             {
                 DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
                 var endTime = new DateTime(9999, 1, 1, 0, 0, 0);
@@ -292,7 +292,7 @@ namespace EVMETOR.ESHOP5.Application.SQS
 
 
             List<SqlParameter> sqlParams = new List<SqlParameter>();
-            if (conditions.ContainsKey("query") && !string.IsNullOrEmpty(((string)conditions["query"].ToObject<string>()).Trim()))
+            if (conditions.ContainsKey("query") && !string.IsNullOrEmpty(conditions["query"].ToObject<string>().Trim()))
             {
                 sqlParams.Add(new SqlParameter("@query", conditions["query"].ToObject<string>().Trim() + "%"));
             }
