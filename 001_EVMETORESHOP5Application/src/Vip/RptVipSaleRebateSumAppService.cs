@@ -24,30 +24,30 @@ namespace EVMETOR.ESHOP5.Application.Vip
             if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
             {
                 DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
-                DateTime beginDate2 = new DateTime(1900, 1, 1, 0, 0, 0);
+                DateTime beginTime = new DateTime(1900, 1, 1, 0, 0, 0);
                 if (beginDate.HasValue)
                 {
-                    beginDate2 = beginDate.Value;
+                    beginTime = beginDate.Value;
                 }
-                paras.Add(new SqlParameter("@beginDate", beginDate2));
+                paras.Add(new SqlParameter("@beginDate", beginTime));
             }
             if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
             {
                 DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
-                DateTime endDate2 = new DateTime(9999, 1, 1, 0, 0, 0);
+                DateTime endTime = new DateTime(9999, 1, 1, 0, 0, 0);
                 if (endDate.HasValue)
                 {
 
                     if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time.HasValue)
                     {
-                        endDate2 = time.Value;
+                        endTime = time.Value;
                     }
                     else
                     {
-                        endDate2 = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
+                        endTime = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
                     }
                 }
-                paras.Add(new SqlParameter("@endDate", endDate2));
+                paras.Add(new SqlParameter("@endDate", endTime));
             }
 
             if (conditions.ContainsKey("area_no") && !string.IsNullOrEmpty(conditions["area_no"].ToObject<string>().Trim()))

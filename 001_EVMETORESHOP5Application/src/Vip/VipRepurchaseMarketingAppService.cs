@@ -52,7 +52,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             if (!String.IsNullOrEmpty(dto.branch_list)) {
                 // Stored branches are separated by "|" and shown with ";", with empty entries
                 // dropped; "|A01||A02|" becomes "A01;A02", and "||" an empty list.
-                var branches = dto.branch_list.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries).Select(x => x).DefaultIfEmpty(string.Empty).Aggregate((x, y) => x + ";" + y);
+                var branches = dto.branch_list.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries).DefaultIfEmpty(string.Empty).Aggregate((x, y) => x + ";" + y);
                 dto.branch_list = branches;
             }
             return dto;
@@ -354,8 +354,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 ExcelHelper.GenerateExcel(rows, sortedColumns, formatters, styles, serverPath, false);
             }
 
-            var filePathBak = GetClientExportFilePath(fileName);//返给前端是用的相对路径并非系统实际路径
-            return filePathBak;
+            var clientFilePath = GetClientExportFilePath(fileName);//返给前端是用的相对路径并非系统实际路径
+            return clientFilePath;
         }
 
         private string CreateFileName(string reportName, bool is2007 = false)

@@ -64,12 +64,12 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
 
             //构造数据SQL
-            string strWhere = "select * from T where T.rows between @start_number and @end_number";
+            string strDataSelect = "select * from T where T.rows between @start_number and @end_number";
             // The same CTE is used twice, once for a page of rows and once for the total count.
-            string strSQLData = string.Format(sql, sbWhere.ToString(), strWhere);
+            string strSQLData = string.Format(sql, sbWhere.ToString(), strDataSelect);
             //构造总数SQL
-            string strWhere2 = "select count(1) from T";
-            string strSQLCount = string.Format(sql, sbWhere.ToString(), strWhere2);
+            string strCountSelect = "select count(1) from T";
+            string strSQLCount = string.Format(sql, sbWhere.ToString(), strCountSelect);
             //查询总记录数
             count = Repository.Database.SqlQuery<int>(strSQLCount, param).FirstOrDefault();
             // A SqlParameter cannot belong to two commands, so the second query gets clones of the
@@ -133,11 +133,11 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
 
             //构造数据SQL
-            string strWhere = "select * from T where T.rows between @start_number and @end_number";
-            string strSQLData = string.Format(sql, sbWhere.ToString(), strWhere);
+            string strDataSelect = "select * from T where T.rows between @start_number and @end_number";
+            string strSQLData = string.Format(sql, sbWhere.ToString(), strDataSelect);
             //构造总数SQL
-            string strWhere2 = "select count(1) from T";
-            string strSQLCount = string.Format(sql, sbWhere.ToString(), strWhere2);
+            string strCountSelect = "select count(1) from T";
+            string strSQLCount = string.Format(sql, sbWhere.ToString(), strCountSelect);
             //查询总记录数
             count = Repository.Database.SqlQuery<int>(strSQLCount, param).FirstOrDefault();
             var query = Repository.Database.SqlQuery<RebateComputeBranchDTO>(strSQLData, param.Select(x => ((ICloneable)x).Clone()).ToArray()).ToList();
