@@ -98,8 +98,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
-            string str = "select * from ##RptHistoricalStockAnaly  ";
-            return str;
+            return "select * from ##RptHistoricalStockAnaly  ";
         }
 
 
@@ -124,10 +123,9 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         /// <returns></returns>
         protected override string GetSPSqlString()
         {
-            string str = @" Exec pr_rpt_his_stock_analyse @branch_clsno, @branch_no,@start_date, @end_date, @item_clsno,@item_brand,@item_no, @supcust_no ,@year_no,@season_id, @price_feature_id,@age_id,
+            return @" Exec pr_rpt_his_stock_analyse @branch_clsno, @branch_no,@start_date, @end_date, @item_clsno,@item_brand,@item_no, @supcust_no ,@year_no,@season_id, @price_feature_id,@age_id,
                         @build_start_date,@build_end_date,@oper_id,@beginPosition,@endPosition,@pro_code1,@pro_code2,@pro_code3,@pro_code4,@pro_code5,@pro_code6,@pro_code7,@pro_code8,@pro_code9,@pro_code10,
                         @pro_code11,@pro_code12,@pro_code13,@pro_code14,@pro_code15";
-            return str;
         }
 
         protected override List<SqlParameter> GetSPParams(Dictionary<string, JToken> conditions, DateTime? time, string currentOperId, string currentBranchNo, bool isAreaLogin, string currentAreaNo)
@@ -139,10 +137,10 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 
             if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
             {
-                DateTime? tmp = conditions["beginDate"].ToObject<DateTime?>();
-                if (tmp.HasValue)
+                DateTime? beginTime = conditions["beginDate"].ToObject<DateTime?>();
+                if (beginTime.HasValue)
                 {
-                    beginDate = tmp.Value;
+                    beginDate = beginTime.Value;
                 }
             }
 
@@ -152,16 +150,16 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 
             if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
             {
-                DateTime? temp = conditions["endDate"].ToObject<DateTime?>();
-                if (temp.HasValue)
+                DateTime? endTime = conditions["endDate"].ToObject<DateTime?>();
+                if (endTime.HasValue)
                 {
-                    if (DateTime.Compare(temp.Value, DateTime.Now.Date) >= 0 && time.HasValue)
+                    if (DateTime.Compare(endTime.Value, DateTime.Now.Date) >= 0 && time.HasValue)
                     {
                         endDate = time.Value;
                     }
                     else
                     {
-                        endDate = temp.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
+                        endDate = endTime.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
                     }
 
                 }
@@ -333,7 +331,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         public override List<RptHistoricalStockAnalyDTO> Query(int? beginPosition, int? endPosition, string sort, bool asc, Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo, DateTime? time)
         {
             string spSqlString = GetSPSqlString();
-            List<SqlParameter> parms = GetSPParams(conditions, default(DateTime?), currentOperId, currentBranchNo, isAreaLogin, currentAreaNo);
+            List<SqlParameter> parms = GetSPParams(conditions, null, currentOperId, currentBranchNo, isAreaLogin, currentAreaNo);
             if (string.IsNullOrEmpty(spSqlString))
             {
                 throw new ArgumentNullException("没有存储过程", Message.ArgNull);
@@ -370,16 +368,14 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                 beginPosition.HasValue ? string.Format(" AND rn >= {0}", beginPosition.Value) : "",
                 endPosition.HasValue ? string.Format(" AND rn <= {0}", endPosition.Value) : ""
                 );
-            var querySQL = Repository.Database.SqlQuery<RptHistoricalStockAnalyDTO>(sql, parms.ToArray());
-            List<RptHistoricalStockAnalyDTO> result = querySQL.ToList();
-            return result;
+            return Repository.Database.SqlQuery<RptHistoricalStockAnalyDTO>(sql, parms.ToArray()).ToList();
         }
 
         public override ReportSumDTO<RptHistoricalStockAnalyDTO> CreateReportSum(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
             ReportSumDTO<RptHistoricalStockAnalyDTO> result = new ReportSumDTO<RptHistoricalStockAnalyDTO>();
             string sqlString = GetSPSqlString();
-            List<SqlParameter> parms = GetSPParams(conditions, default(DateTime?), currentOperId, currentBranchNo, isAreaLogin, currentAreaNo);
+            List<SqlParameter> parms = GetSPParams(conditions, null, currentOperId, currentBranchNo, isAreaLogin, currentAreaNo);
             if (string.IsNullOrEmpty(sqlString))
             {
                 throw new ArgumentNullException("没有存储过程", Message.ArgNull);

@@ -50,9 +50,8 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                 sb.Append(" AND i.main_supcust like @sup_no");
             }
             // 1=1 lets every filter start with AND; the clause is left out when no filter is set.
-            String tempStr = sb.Length > 0 ? String.Format(" WHERE 1=1 {0}", sb.ToString()) : "";
-            String lastSqlStr = String.Format(sql, tempStr);
-            return lastSqlStr;
+            String where = sb.Length > 0 ? String.Format(" WHERE 1=1 {0}", sb.ToString()) : "";
+            return String.Format(sql, where);
         }
 
         protected override string GetSumSqlString()

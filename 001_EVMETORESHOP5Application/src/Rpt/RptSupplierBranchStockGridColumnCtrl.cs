@@ -20,29 +20,29 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             var service = new OperGrantService();
             // The orderIndex values 6 to 8 place these columns after the columns the base class
             // leaves in the list.
-            var col1 = new t_sys_grid_column_setting() { flag = "RptSupplierBranchStock", field = "cost_amt", title = "库存金额", width = 100, align = "right", halign = "center", formatter = "amount", editor = "", sortable = "1", hidden = "0", checkbox = "0", isPrint = "1", styler = "", orderIndex = 6, operId = "" };
-            var col2 = new t_sys_grid_column_setting() { flag = "RptSupplierBranchStock", field = "stpos_amt", title = "库存售价金额", width = 100, align = "right", halign = "center", formatter = "amount", editor = "", sortable = "1", hidden = "0", checkbox = "0", isPrint = "1", styler = "", orderIndex = 7, operId = "" };
-            var col3 = new t_sys_grid_column_setting() { flag = "RptSupplierBranchStock", field = "stock_amt_notax", title = "不含税库存金额", width = 100, align = "right", halign = "center", formatter = "amount", editor = "", sortable = "1", hidden = "0", checkbox = "0", isPrint = "1", styler = "", orderIndex = 8, operId = "" };
+            var cost_amt_setting = new t_sys_grid_column_setting() { flag = "RptSupplierBranchStock", field = "cost_amt", title = "库存金额", width = 100, align = "right", halign = "center", formatter = "amount", editor = "", sortable = "1", hidden = "0", checkbox = "0", isPrint = "1", styler = "", orderIndex = 6, operId = "" };
+            var stpos_amt_setting = new t_sys_grid_column_setting() { flag = "RptSupplierBranchStock", field = "stpos_amt", title = "库存售价金额", width = 100, align = "right", halign = "center", formatter = "amount", editor = "", sortable = "1", hidden = "0", checkbox = "0", isPrint = "1", styler = "", orderIndex = 7, operId = "" };
+            var stock_amt_notax_setting = new t_sys_grid_column_setting() { flag = "RptSupplierBranchStock", field = "stock_amt_notax", title = "不含税库存金额", width = 100, align = "right", halign = "center", formatter = "amount", editor = "", sortable = "1", hidden = "0", checkbox = "0", isPrint = "1", styler = "", orderIndex = 8, operId = "" };
 
             var rights = service.GetPriceRights(operId);
             // All right adds every column; otherwise Sale shows the sale-price amount and Cost
             // shows both cost amounts, and an operator with neither sees none of them.
             if (rights.Contains(PriceGrantType.All))
             {
-                cols.Add(col1);
-                cols.Add(col2);
-                cols.Add(col3);
+                cols.Add(cost_amt_setting);
+                cols.Add(stpos_amt_setting);
+                cols.Add(stock_amt_notax_setting);
             }
             else
             {
                 if (rights.Contains(PriceGrantType.Sale))
                 {
-                    cols.Add(col2);
+                    cols.Add(stpos_amt_setting);
                 }
                 if (rights.Contains(PriceGrantType.Cost))
                 {
-                    cols.Add(col1);
-                    cols.Add(col3);
+                    cols.Add(cost_amt_setting);
+                    cols.Add(stock_amt_notax_setting);
                 }
             }
         }

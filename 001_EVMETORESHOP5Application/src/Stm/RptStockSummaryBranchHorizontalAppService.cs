@@ -205,8 +205,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
             // The only format placeholders left at this point are {0} and {1}. Other parts were
             // already formatted in place.
-            string sql = string.Format(sb.ToString(), colBranch, sumCol); 
-            return sql;
+            return string.Format(sb.ToString(), colBranch, sumCol);
         }
 
         /// <summary>
@@ -519,12 +518,12 @@ namespace EVMETOR.ESHOP5.Application.Stm
             var grantService = new Domain.Admin.Implement.OperGrantService();
             //获取调价权限集合
             var opergrantTypeLst = grantService.GetPriceRights(operId);
-            //判断有没有期初物价权限
+            //判断有没有批量调价权限
             if (opergrantTypeLst.Contains(Domain.Admin.Contract.PriceGrantType.BatchModifyPriceGrant))
             {
                 return true;
             }
-            //判断有没有批量调价权限
+            //判断有没有期初物价权限
             if (opergrantTypeLst.Contains(Domain.Admin.Contract.PriceGrantType.InitPriceGrant))
             {
                 return true;
