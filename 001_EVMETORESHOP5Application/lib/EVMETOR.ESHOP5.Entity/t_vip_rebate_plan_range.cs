@@ -4,7 +4,7 @@ using System.ComponentModel.DataAnnotations.Schema;
 namespace EVMETOR.ESHOP5.Entity
 {
     /// <summary>
-    /// Range code (category or brand) a rebate plan applies to.
+    /// Category code a rebate plan applies to.
     /// </summary>
     public class t_vip_rebate_plan_range
     {

@@ -113,11 +113,11 @@ namespace EVMETOR.ESHOP5.Application.Core
             }
             if (is2007)
             {
-                ExcelHelper.GenerateExcelXLSX<object>(rows, columns, formatters, styles, path, false);
+                ExcelHelper.GenerateExcelXLSX(rows, columns, formatters, styles, path, false);
             }
             else
             {
-                ExcelHelper.GenerateExcel<object>(rows, columns, formatters, styles, path, false);
+                ExcelHelper.GenerateExcel(rows, columns, formatters, styles, path, false);
             }
             return "ExportFiles/" + fileName;
         }

@@ -40,22 +40,22 @@ namespace EVMETOR.ESHOP5.Application.Pur
             foreach (PODetailDTO item in details)
             {
                 // A null quantity or amount counts as zero.
-                real_qty = (decimal)(item.real_qty ?? 0);
-                item_amt = (decimal)(item.sub_amt ?? 0);
-                send_qty = (decimal)(item.send_qty ?? 0);
+                real_qty = item.real_qty ?? 0;
+                item_amt = item.sub_amt ?? 0;
+                send_qty = item.send_qty ?? 0;
                 // item_no and item_name must be non-null, because Trim is called on them.
                 sb.AppendFormat("<tr><td colspan=\"3\" align=\"left\">【{0}】{1}</td></tr>", item.item_no.Trim(), item.item_name.Trim());
 
                 if (item.ItemBarcodes == null || item.ItemBarcodes.Count == 0)
                 {
                     sb.AppendFormat("<tr><td colspan=\"2\" align=\"right\">{0}",
-                                                                            Math.Round(Convert.ToDecimal(real_qty), 2).ToString().Trim());
+                                                                            Math.Round(real_qty, 2).ToString().Trim());
                     // The gift quantity is shown in brackets and added to totalQty only on this
                     // path. On the barcode path it is neither printed nor added.
                     if (send_qty > 0)
                     {
-                        sb.AppendFormat("(赠:{0})", Math.Round(Convert.ToDecimal(send_qty), 2).ToString().Trim());
-                        totalQty += Math.Round(Convert.ToDecimal(send_qty), 2);
+                        sb.AppendFormat("(赠:{0})", Math.Round(send_qty, 2).ToString().Trim());
+                        totalQty += Math.Round(send_qty, 2);
                     }
                     sb.Append("</td>");
 
@@ -63,7 +63,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                     // accumulated.
                     if (hasPriceGrant)
                         sb.AppendFormat("<td align=\"right\">{0}</td></tr>",
-                                                                        Math.Round(Convert.ToDecimal(item_amt), 2).ToString().Trim());
+                                                                        Math.Round(item_amt, 2).ToString().Trim());
                     else
                         sb.AppendFormat("<td align=\"right\">{0}</td></tr>", "***");
                 }
@@ -78,17 +78,17 @@ namespace EVMETOR.ESHOP5.Application.Pur
                         // throws. The row amount is the barcode quantity times the valid price,
                         // rounded to 2 places. For example, 3 × 12.5 gives 37.50. The grand total
                         // below uses the line's sub_amt instead.
-                        sb.AppendFormat("<tr><td colspan=\"2\" align=\"right\">{0}</td>", Math.Round(Convert.ToDecimal(barcode.real_qty.Value), 2));
+                        sb.AppendFormat("<tr><td colspan=\"2\" align=\"right\">{0}</td>", Math.Round(barcode.real_qty.Value, 2));
                         if (hasPriceGrant)
                             sb.AppendFormat("<td align=\"right\">{0}</td></tr>",
-                                                                            Math.Round(Convert.ToDecimal(barcode.real_qty.Value * item.valid_price.Value), 2));
+                                                                            Math.Round(barcode.real_qty.Value * item.valid_price.Value, 2));
                         else
                             sb.AppendFormat("<td align=\"right\">{0}</td></tr>", "***");
                     }
                 }
 
-                totalQty += Math.Round(Convert.ToDecimal(real_qty), 2);
-                totalAmt += Math.Round(Convert.ToDecimal(item_amt), 2);
+                totalQty += Math.Round(real_qty, 2);
+                totalAmt += Math.Round(item_amt, 2);
             }
             sb.Append("</table>");
         }
@@ -105,7 +105,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             try
             {
                 string[] SheetNoItem = sheetNoList.Split(',');
-                string sheetNos = "";
+                string paramNames = "";
                 List<object> parameters = new List<object>();
                 foreach (string item in SheetNoItem)
                 {
@@ -113,15 +113,15 @@ namespace EVMETOR.ESHOP5.Application.Pur
                     // Splitting an empty string still gives one element, so the list is never
                     // empty.
                     string paramName = "@p" + parameters.Count;
-                    sheetNos += paramName + ",";
+                    paramNames += paramName + ",";
                     parameters.Add(new SqlParameter(paramName, item));
                 }
-                sheetNos = sheetNos.Substring(0, sheetNos.Length - 1);
+                paramNames = paramNames.Substring(0, paramNames.Length - 1);
 
                 // Each sheet number is sent as its own parameter (@p0, @p1, ...), so the numbers
                 // never become part of the SQL text. A sheet is listed once if it has any line
                 // where both the ordered and the gift quantity are zero.
-                var sql = @"SELECT sheet_no FROM dbo.t_pm_sheet_detail WITH(NOLOCK) WHERE sheet_no IN (" + sheetNos + ") AND real_qty = 0 AND send_qty = 0 GROUP BY sheet_no";
+                var sql = @"SELECT sheet_no FROM dbo.t_pm_sheet_detail WITH(NOLOCK) WHERE sheet_no IN (" + paramNames + ") AND real_qty = 0 AND send_qty = 0 GROUP BY sheet_no";
 
                 List<string> sheetnos = Repository.Database.SqlQuery<string>(sql, parameters.ToArray()).ToList();
 
@@ -148,7 +148,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
 
         public List<string> GetBranchNos(string branchNo)
         {
-            List<string> vs = new List<string>();
+            List<string> branchNos = new List<string>();
             // Matches branches of trade type '5' whose first four characters of branch_no equal
             // branchNo. The list is empty when none match.
             var QryStr = string.Format(@"select branch_no from t_bd_branch_info where trade_type='5' and SUBSTRING(branch_no,1,4)='{0}'", EscapeSqlLiteral(branchNo));
@@ -157,16 +157,16 @@ namespace EVMETOR.ESHOP5.Application.Pur
             {
                 foreach (DataRow dr in dt.Rows)
                 {
-                    vs.Add(dr["branch_no"].ToString());
+                    branchNos.Add(dr["branch_no"].ToString());
                 }
             }
 
-            return vs;
+            return branchNos;
         }
 
         public bool IsVerifyMaxStock_qty(string mstBranchNo, List<PODetailDTO> detDTOs, out string message)
         {
-            bool v = false;
+            bool withinLimit = false;
             message = string.Empty;
             // mstBranchNo may be a list of branches joined with "','"; each branch is escaped.
             var branchList = string.Join("','", mstBranchNo.Split(new[] { "','" }, StringSplitOptions.None).Select(EscapeSqlLiteral));
@@ -224,24 +224,24 @@ namespace EVMETOR.ESHOP5.Application.Pur
                         var tit = wTits.FirstOrDefault(q => q.item_no == item.item_no && (q.max_qty < newMax_qty));
                         if (tit != null)
                         {
-                            v = false;
+                            withinLimit = false;
                             message = string.Format("商品{0}库存量将超过设置的商品存量指标({1})", item.item_no, tit.max_qty);
                             break;
                         }
-                        v = true;
+                        withinLimit = true;
                     }
                 }
                 else
                 {
                     // When there are no targets, or no positive limits, the check passes.
-                    v = true;
+                    withinLimit = true;
                 }
             }
             else
             {
-                v = true;
+                withinLimit = true;
             }
-            return v;
+            return withinLimit;
         }
 
         private static string EscapeSqlLiteral(string value)

@@ -71,7 +71,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
 
         /// <summary>
         /// Writes every column of the table, headed by its caption, to
-        /// ~/ExportFiles/{queryGridName}_{time}.xls (.xlsx from 65535 rows) and returns
+        /// ~/ExportFiles/{queryGridName}_{time}_{id}.xls (.xlsx from 65535 rows) and returns
         /// "ExportFiles/" and the file name. Needs a live HttpContext.
         /// </summary>
         public override string CreateExcel(DataTable dt, Dictionary<string, JToken> sheetInfo)

@@ -89,7 +89,7 @@ namespace EVMETOR.ESHOP5.Application.Timingtask
             {
                 // Only a subfolder that holds neither files nor folders is deleted; any other is
                 // descended into.
-                if ((deleteSubFolder != null && (bool)deleteSubFolder) && !subFolder.EnumerateFileSystemInfos().Any())
+                if (deleteSubFolder == true && !subFolder.EnumerateFileSystemInfos().Any())
                 {
                     subFolder.Delete();
                 }
