@@ -18,11 +18,11 @@ namespace EVMETOR.ESHOP5.PosApi
 {
     public class POSControllerBase : ApiController
     {
-        protected IJsonSerializer serizer;
+        protected IJsonSerializer serializer;
         protected PosServiceBll bll;
         public POSControllerBase()
         {
-            serizer = ObjectContainer.Resolve<IJsonSerializer>();
+            serializer = ObjectContainer.Resolve<IJsonSerializer>();
             bll = PosServiceBll.PosService;
         }
         protected string Before()
@@ -41,7 +41,7 @@ namespace EVMETOR.ESHOP5.PosApi
         protected T GetPostData<T>() where T : class
         {
             var json = Before();
-            var obj = serizer.Deserialize(json, typeof(T));
+            var obj = serializer.Deserialize(json, typeof(T));
             return obj as T;
         }
 

@@ -35,7 +35,7 @@ namespace EVMETOR.ESHOP5.PosApi
         [Trace(TraceLevel = TraceLevel.VIP)]
         public string GetSingleVipCard(string cardId, bool isManageByArea, int vipFlag, string vipAccDctType, string branchNo)
         {
-            var dt = bll.GetSingleVipCard(cardId, isManageByArea, vipFlag, vipAccDctType, branchNo); ;
+            var dt = bll.GetSingleVipCard(cardId, isManageByArea, vipFlag, vipAccDctType, branchNo);
             if (dt == null)
             {
                 dt = new DataTable();
@@ -62,7 +62,7 @@ namespace EVMETOR.ESHOP5.PosApi
         [Trace(TraceLevel = TraceLevel.VIP)]
         public string GetSingleVipCardOther(string cardId, bool isManageByArea, string vipAccDctType, string branchNo,bool cardNo)
         {
-            var dt = bll.GetSingleVipCardOther(cardId, isManageByArea, vipAccDctType,branchNo,cardNo); ;
+            var dt = bll.GetSingleVipCardOther(cardId, isManageByArea, vipAccDctType,branchNo,cardNo);
             if (dt == null)
             {
                 dt = new DataTable();

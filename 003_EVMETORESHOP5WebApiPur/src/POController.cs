@@ -133,10 +133,10 @@ namespace EVMETOR.ESHOP5.WebApi.Pur
             whereExps.Add(JiaMengWhereExpression());
 
             //超市只能查看自己的采购入库单
-            IList<string> suppplierNo = SupermarketWhereExpression();
-            if (suppplierNo != null && suppplierNo.Count > 0)
+            IList<string> supplierNos = SupermarketWhereExpression();
+            if (supplierNos != null && supplierNos.Count > 0)
             {
-                whereExps.Add(p => suppplierNo.Contains(p.supcust_no));
+                whereExps.Add(p => supplierNos.Contains(p.supcust_no));
             }
 
             return whereExps;

@@ -10,8 +10,8 @@ namespace EVMETOR.ESHOP5.Tests
     /// <summary>
     /// The electronic-scale API and the trace filter of the PosApi (002) over HTTP, against the
     /// host scripts/test.sh starts on 127.0.0.1:8081 (with the licence stand-in, which refuses).
-    /// A valid request can't be made: its data is AES under the keys the code hides behind
-    /// placeholders, so the calls are driven up to the decoding, and the licence check that every
+    /// A valid request can't be made: its data is AES under keys these tests do not have, so the
+    /// calls are driven up to the decoding, and the licence check that every
     /// electronic-scale request passes through first is seen in the host's log.
     /// </summary>
     public class ElectronicScaleTraceTests
@@ -20,7 +20,7 @@ namespace EVMETOR.ESHOP5.Tests
 
         /// <summary>
         /// Posts JSON and returns the answer; logged gets the lines the host logged meanwhile
-        /// (002_EVMETORESHOP5PosApi/log/today.log).
+        /// (002_EVMETORESHOP5PosApi/log/yyyy-MM-dd.log, today's).
         /// </summary>
         private static string Post(string url, string json, out string logged)
         {

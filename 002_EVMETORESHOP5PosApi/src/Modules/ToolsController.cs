@@ -139,7 +139,7 @@ namespace EVMETOR.ESHOP5.PosApi.Modules
 		public bool InsertItemInfoFS()
 		{
 
-			EVMETOR.ISHOP4.WEBSERVICE.Model.ItemInfoFSDto entity = this.GetPostData<EVMETOR.ISHOP4.WEBSERVICE.Model.ItemInfoFSDto>();
+			ItemInfoFSDto entity = this.GetPostData<ItemInfoFSDto>();
 			return bll.InsertItem(entity);
 		}
 
@@ -147,7 +147,7 @@ namespace EVMETOR.ESHOP5.PosApi.Modules
 		[Trace(TraceLevel = TraceLevel.ITEM)]
 		public bool UpdateItemInfoFS()
 		{
-			EVMETOR.ISHOP4.WEBSERVICE.Model.ItemInfoFSDto entity = this.GetPostData<EVMETOR.ISHOP4.WEBSERVICE.Model.ItemInfoFSDto>();
+			ItemInfoFSDto entity = this.GetPostData<ItemInfoFSDto>();
 			return bll.UpdateItem(entity);
 		}
 

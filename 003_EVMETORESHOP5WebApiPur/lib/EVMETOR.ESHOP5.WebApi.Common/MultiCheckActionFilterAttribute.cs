@@ -4,8 +4,8 @@ namespace EVMETOR.ESHOP5.WebApi.Common
 {
     /// <summary>
     /// Marks an action whose requests pass a set of checks before it runs (its one use is the
-    /// purchase-order list). Nothing in the program says what those checks are, so the filter
-    /// checks nothing and every request reaches the action.
+    /// purchase-order list). This filter itself checks nothing, so every request reaches the
+    /// action.
     /// </summary>
     public class MultiCheckActionFilterAttribute : ActionFilterAttribute
     {
