@@ -137,10 +137,10 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 
             if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
             {
-                DateTime? beginTime = conditions["beginDate"].ToObject<DateTime?>();
-                if (beginTime.HasValue)
+                DateTime? date = conditions["beginDate"].ToObject<DateTime?>();
+                if (date.HasValue)
                 {
-                    beginDate = beginTime.Value;
+                    beginDate = date.Value;
                 }
             }
 
@@ -150,16 +150,16 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 
             if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
             {
-                DateTime? endTime = conditions["endDate"].ToObject<DateTime?>();
-                if (endTime.HasValue)
+                DateTime? date = conditions["endDate"].ToObject<DateTime?>();
+                if (date.HasValue)
                 {
-                    if (DateTime.Compare(endTime.Value, DateTime.Now.Date) >= 0 && time.HasValue)
+                    if (DateTime.Compare(date.Value, DateTime.Now.Date) >= 0 && time.HasValue)
                     {
                         endDate = time.Value;
                     }
                     else
                     {
-                        endDate = endTime.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
+                        endDate = date.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
                     }
 
                 }
