@@ -67,12 +67,10 @@ VALUES ('EXP9A', N'导出甲', '1', '2026-01-01', '2026-12-31', '0', 5), ('EXP9B
         [Fact]
         public void Repurchase_plans_export_switches_to_xlsx_from_65535_rows_and_refuses_no_rows()
         {
-            Db.Exec(@"INSERT INTO t_vip_repurchase_plan_master (plan_no, plan_name, approve_flag)
+            Db.Exec(@"WITH hex (d) AS (SELECT d FROM (VALUES (0), (1), (2), (3), (4), (5), (6), (7), (8), (9), (10), (11), (12), (13), (14), (15)) v(d))
+INSERT INTO t_vip_repurchase_plan_master (plan_no, plan_name, approve_flag)
 SELECT TOP 65535 'EXR' + RIGHT('0000' + CAST(ROW_NUMBER() OVER (ORDER BY a.d, b.d, c.d, e.d) - 1 AS varchar(5)), 5), N'复购', '0'
-FROM (VALUES (0), (1), (2), (3), (4), (5), (6), (7), (8), (9), (10), (11), (12), (13), (14), (15)) a(d)
-CROSS JOIN (VALUES (0), (1), (2), (3), (4), (5), (6), (7), (8), (9), (10), (11), (12), (13), (14), (15)) b(d)
-CROSS JOIN (VALUES (0), (1), (2), (3), (4), (5), (6), (7), (8), (9), (10), (11), (12), (13), (14), (15)) c(d)
-CROSS JOIN (VALUES (0), (1), (2), (3), (4), (5), (6), (7), (8), (9), (10), (11), (12), (13), (14), (15)) e(d)");
+FROM hex a CROSS JOIN hex b CROSS JOIN hex c CROSS JOIN hex e");
             var runner = (Runner)ApplicationHost.CreateApplicationHost(typeof(Runner), "/", Site);
             string[] result = runner.ExportRepurchasePlans("EXR");
             Assert.EndsWith(".xlsx", result[0]);
